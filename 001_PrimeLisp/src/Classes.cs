@@ -74,7 +74,7 @@ namespace PrimeLisp
             object l4 = null;
             // Each slot spec is (slot-name key value key value ...); keys and values are consumed
             // in pairs below.
-            while (LispList.Next(ref l4, ref l3))
+            while (LispList.Next(out l4, ref l3))
             {
                 LispList spec = l4 as LispList;
                 if (spec == null)
@@ -93,7 +93,7 @@ namespace PrimeLisp
                 // The slot name is recorded even when the spec has no options, so a bare (slot)
                 // still gives an unbound slot.
                 c.slot_names.Add(slot_name.name);
-                while (LispList.Next(ref l2, ref l1))
+                while (LispList.Next(out l2, ref l1))
                 {
                     op = l2 as LispSymbol;
                     if (op == null)
@@ -103,7 +103,7 @@ namespace PrimeLisp
                     }
                     // Advances to the value that belongs to the key just read; a key with no value
                     // is an error.
-                    if (!LispList.Next(ref l2, ref l1))
+                    if (!LispList.Next(out l2, ref l1))
                     {
                         throw new LispException(context, "ERROR: defclass" + class_name.name + "slot name " + slot_name, 0, 0,
                               "ILLEGAL SLOT SPECIFICATION:" + context.symbols.print.Text(l0));
@@ -187,7 +187,7 @@ namespace PrimeLisp
             {
                 parent_name = "<standard-class>";
             }
-            context.symbols.AddClass(c.class_name, parent_name);
+            context.symbols.AddClass(c.class_name, parent_name, null);
             return class_name;
         }
 
@@ -244,7 +244,7 @@ namespace PrimeLisp
             SlotForms form_backup = new SlotForms(x.init_forms);
             object l1 = l0.cdr;
             object l2 = null;
-            while (LispList.Next(ref l2, ref l1))
+            while (LispList.Next(out l2, ref l1))
             {
                 LispSymbol u = SystemSymbols.SysEvaluate(l2, context) as LispSymbol;
                 if (u == null)
@@ -260,7 +260,7 @@ namespace PrimeLisp
                     throw new LispException(context, "ERROR: create. CLASS NAME:" + c.class_name, 0, 0,
                             "INCORRECT SLOT INITIALIZATION. THE INITARG IS NOT RECOGNIZED:" + u.name);
                 }
-                if (!LispList.Next(ref l2, ref l1))
+                if (!LispList.Next(out l2, ref l1))
                 {
                     throw new LispException(context, "ERROR: create. CLASS NAME:" + c.class_name, 0, 0,
                             "INCORRECT SLOT INITIALIZATION. THE INITARG VALUE IS NOT SUPPLIED:" + u.name);

@@ -267,7 +267,7 @@ namespace PrimeLisp
        }
 
         public void Plot(string name, uint[] colors, int[] points,
-                string font_name, int font_size, int orientation, string text)
+                string font_name = null, int font_size = 0, int orientation = 0, string text = null)
         {
             // Each plot adds a persistent Paint handler, so all shapes are redrawn on every
             // repaint in the order they were added.

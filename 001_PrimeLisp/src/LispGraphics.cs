@@ -132,7 +132,7 @@ namespace PrimeLisp
             int[] ary = new int[size];
             Object a1 = args, a = null;
             int n = 0;
-            while (LispList.Next(ref a, ref a1))
+            while (LispList.Next(out a, ref a1))
             {
                 a = SystemSymbols.SysEvaluate(a, context);
                 // n advances before the conversion is checked, so the array index always matches
@@ -507,12 +507,12 @@ namespace PrimeLisp
             float[] a = new float[8];
             Object a1 = args, o = null;
             int n = 0;
-            while (LispList.Next(ref o, ref a1))
+            while (LispList.Next(out o, ref a1))
             {
                 o = SystemSymbols.SysEvaluate(o, context);
                 // This accepts any number that converts to float, not only integers, which differs
                 // from the drawing commands.
-                if (!(Number.TryFloatValue(ref a[n++], o))) throw new LispException(context, form, 0, 0, "ARGUMENT IS NOT A NUMBER" + context.symbols.print.Text(o));
+                if (!(Number.TryFloatValue(out a[n++], o))) throw new LispException(context, form, 0, 0, "ARGUMENT IS NOT A NUMBER" + context.symbols.print.Text(o));
             }
 
             // The colour is passed as a plain uint with no width byte.

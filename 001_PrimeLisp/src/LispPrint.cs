@@ -367,7 +367,7 @@ namespace PrimeLisp
 				Print(x);
 			else
 			{
-				while (LispList.Next(ref y, ref x))
+				while (LispList.Next(out y, ref x))
 				{
 					Print(y);
 					line.Append(" ");
@@ -413,7 +413,7 @@ namespace PrimeLisp
 				Print(x);
 			else
 			{
-				while (LispList.Next(ref y, ref x))
+				while (LispList.Next(out y, ref x))
 				{
 					Print(y);
 					line.Append(" ");
@@ -1009,7 +1009,7 @@ namespace PrimeLisp
 							{
 								object x = arg[1];
 								object y = null;
-								while (LispList.Next(ref y, ref x))
+								while (LispList.Next(out y, ref x))
 									Print(y);
 								if (cdr.cdr != null)
 									line.Append(" ");
@@ -1018,7 +1018,7 @@ namespace PrimeLisp
 							{
 								object x = arg.cdr;
 								object y = null;
-								while (LispList.Next(ref y, ref x))
+								while (LispList.Next(out y, ref x))
 								{
 									line.Append(",");
 									Print(y);

@@ -220,7 +220,7 @@ namespace PrimeLisp
                 data.Add(Number.val(val));
                 // The first value decides the mode: a leading number makes every following
                 // argument a number too, and they are packed into one new crystal.
-                while (LispList.Next(ref obj, ref rest))
+                while (LispList.Next(out obj, ref rest))
                 {
                     Object valB = SysEvaluate(obj, context);
                     bool test = Number.TryDoubleValue(out double b, valB);
@@ -240,7 +240,7 @@ namespace PrimeLisp
                 throw new LispException("ERROR: crystal", 0, 0, "ARGUMENT IS NOT A CRYSTAL:" + context.symbols.print.Text(carObject) + " VALUE:" + context.symbols.print.Text(val));
             }
             data1.Add(c);
-            while (LispList.Next(ref obj, ref rest))
+            while (LispList.Next(out obj, ref rest))
             {
                 Object valB = SysEvaluate(obj, context);
                 c = valB as Crystal;

@@ -538,7 +538,7 @@ namespace PrimeLisp
       object e_expr = expr;
       object value = null;
       ListAttach la = new ListAttach();
-      while (LispList.Next(ref value, ref e_expr))
+      while (LispList.Next(out value, ref e_expr))
       {
         la.Attach(ProcessDefinitionExpression(value, symbols));
       }
@@ -622,7 +622,7 @@ namespace PrimeLisp
                     object e_fbody = fbody;
                     // Each body form is processed so that embedded function values are printed
                     // back as readable definitions.
-                    while (LispList.Next(ref value, ref e_fbody))
+                    while (LispList.Next(out value, ref e_fbody))
                     {
                         value = ProcessDefinitionExpression(value, context.symbols);
                         la.Attach(value);

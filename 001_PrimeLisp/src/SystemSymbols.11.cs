@@ -460,7 +460,7 @@ namespace PrimeLisp
 					object m = null;
 					// A list is read element by element and each element is converted with
 					// Number.val.
-					while (LispList.Next(ref m, ref obj2))
+					while (LispList.Next(out m, ref obj2))
 						v.Add(PrimeLisp_DLL.Number.val(m));
 
 					return (object)new Crystal(indices, v.ToArray());
@@ -622,7 +622,7 @@ namespace PrimeLisp
 			// it is.
 			object rest = the_list.cdr;
 			object p = null;
-			while(LispList.Next(ref p, ref rest))
+			while(LispList.Next(out p, ref rest))
 			{
 				object obj2 = SysEvaluate(p, context);
 				Crystal value2 = obj2 as Crystal;

@@ -292,7 +292,7 @@ public partial class SystemSymbols {
     }
     try {
       object arg = null;
-      while (LispList.Next(ref arg, ref args1)) {
+      while (LispList.Next(out arg, ref args1)) {
         object x = SysEvaluate(arg, context);
         sum += ConvertToDouble("+", arg, x, context);
       }
@@ -318,7 +318,7 @@ public partial class SystemSymbols {
     try {
       object cdr = list1.cdr;
       object arg = null;
-      while (LispList.Next(ref arg, ref cdr)) {
+      while (LispList.Next(out arg, ref cdr)) {
         object y = SysEvaluate(arg, context);
         double x1 = ConvertToDouble("quotient", arg, y, context); 
         result = result / x1;
@@ -342,7 +342,7 @@ public partial class SystemSymbols {
     try {
       object cdr = list1.cdr;
       object arg = null;
-      while (LispList.Next(ref arg, ref cdr)) {
+      while (LispList.Next(out arg, ref cdr)) {
         object y = SysEvaluate(arg, context);
         double x1 = ConvertToDouble("max", arg, y, context);
         if (x1 > max_value) {
@@ -365,7 +365,7 @@ public partial class SystemSymbols {
     try {
       object cdr = list1.cdr;
       object arg = null;
-      while (LispList.Next(ref arg, ref cdr)) {
+      while (LispList.Next(out arg, ref cdr)) {
         object y = SysEvaluate(arg, context);
         double x1 = ConvertToDouble("min", arg, y, context);    
         if (x1 < min_value) {
@@ -406,7 +406,7 @@ public partial class SystemSymbols {
     try {
       object cdrx = list1.cdr;
       object arg = null;
-      while (LispList.Next(ref arg, ref cdrx)) {
+      while (LispList.Next(out arg, ref cdrx)) {
         object y = SysEvaluate(arg, context);
         double x1 = ConvertToDouble("-", arg, y, context);    
         result = result - x1;
@@ -429,7 +429,7 @@ public partial class SystemSymbols {
     }
     try {
       object arg = null;
-      while (LispList.Next(ref arg, ref args1)) {
+      while (LispList.Next(out arg, ref args1)) {
         object x = SysEvaluate(arg, context);
         mult *= ConvertToDouble("*", arg, x, context);
       }
@@ -468,7 +468,7 @@ public partial class SystemSymbols {
   
     object cdr = list1.cdr;
     object arg = null;
-    while (LispList.Next(ref arg, ref cdr)) {
+    while (LispList.Next(out arg, ref cdr)) {
       object y = SysEvaluate(arg, context);
       double x1;
       succ = Number.TryDoubleValue(out x1, y);

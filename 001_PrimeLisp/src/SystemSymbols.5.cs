@@ -151,7 +151,7 @@ namespace PrimeLisp {
             // Older variant of Append. Unlike Append, a trailing atom with no preceding list is
             // passed to NconcAttach with a null listend, rather than being returned.
             object restObj = null, a = default;
-            while (LispList.Next(ref a, ref lnow)) {
+            while (LispList.Next(out a, ref lnow)) {
                 restObj = SysEvaluate(a, context);
                 LispList list1 = restObj as LispList;
                 if (list1 != null) {
@@ -186,7 +186,7 @@ namespace PrimeLisp {
             // to the copy's last cell, and that cell becomes listend. When the last argument is
             // taken uncopied, list1 stays null.
             object restObj = null, a = default;
-            while (LispList.Next(ref a, ref lnow)) {
+            while (LispList.Next(out a, ref lnow)) {
                 restObj = SysEvaluate(a, context);
                 LispList list1 = null;
                 LispList p = restObj as LispList;
@@ -196,7 +196,7 @@ namespace PrimeLisp {
                     // is therefore linked in as it is, and later changes to it show up in the
                     // result.
                     if (lnow != null) // last value no copy
-                        p = LispList.Copy(ref list1, p);
+                        p = LispList.Copy(out list1, p);
                     if (result == null) {
                         result = p;
                         listend = list1;
@@ -264,7 +264,7 @@ namespace PrimeLisp {
             // the last is mutated. A nil argument is skipped, because SysEvaluate yields null and
             // the as-cast then fails.
             object restObj = null, a = default;
-            while (LispList.Next(ref a, ref lnow)) {
+            while (LispList.Next(out a, ref lnow)) {
                 restObj = SysEvaluate(a, context);
                 LispList list1 = restObj as LispList;
                 if (list1 != null) {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Microsoft.VisualBasic;
 using System.Reflection;
 using System.Windows.Forms;
-using Multithreading;
+using static PrimeLisp.Multithreading;
 using PrimeLisp_DLL;
 
 namespace PrimeLisp
@@ -15,14 +15,6 @@ public static long time_boundary;
 public LispPrint print;
 public bool debug;
 public ProcessInput reader;
-public Dictionary<string,StandardForm> forms;
-public Pairs vars;
-public Pairs constants;
-public Pairs dynamicVars;
-public FunctionPairs functions;
-public Dictionary<string,string> parents;
-public Dictionary<string,Type> classes;
-public Dictionary<Type,string> class_names;
 // ==================================
 public static string GetSymbolName (LispSymbol symbol)
     {
@@ -712,7 +704,7 @@ private object PreprocessExpression (object ex)
                 return lcell;
             }
         // LOOP FOR FORM TO EVALUATE
-        while (LispList.Next (ref old_el, ref lex)) {
+        while (LispList.Next (out old_el, ref lex)) {
             el = old_el;
             la.Attach(this.PreprocessExpression(el));
             }
@@ -731,7 +723,7 @@ private object PreprocessExpression (object ex)
                     // vars and functions, so local bindings at the call site are not visible while
                     // expanding. The expansion is returned as is and is not preprocessed again
                     // here.
-                    object microcode = this.EvaluateMacroLambda(func, lcell.cdr, new LispContext(new PairStack(this.vars, null),new PairStack(dynamicVars, null),new FunctionStack(functions, null),this,new TypedList<string>()));
+                    object microcode = EvaluateMacroLambda(func, lcell.cdr, new LispContext(new PairStack(this.vars, null),new PairStack(dynamicVars, null),new FunctionStack(functions, null),this,new TypedList<string>()));
                     return microcode;
                     }
                 return lcell;

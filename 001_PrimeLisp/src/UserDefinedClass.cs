@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using PrimeLisp_DLL;
 
 namespace PrimeLisp			// various class structures
 {

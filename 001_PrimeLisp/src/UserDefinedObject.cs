@@ -1,3 +1,5 @@
+using PrimeLisp_DLL;
+
 namespace PrimeLisp
 {
 	/// <summary>

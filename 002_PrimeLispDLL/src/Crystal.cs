@@ -1846,4 +1846,26 @@ public class Crystal
         }
     }
 }
+
+/// <summary>
+/// Orders doubles from the smallest to the largest (Crystal.Sort).
+/// </summary>
+public class Ascending : IComparer<double>
+{
+    public int Compare(double x, double y)
+    {
+        return x.CompareTo(y);
+    }
+}
+
+/// <summary>
+/// Orders doubles from the largest to the smallest (Crystal.Sort).
+/// </summary>
+public class Descending : IComparer<double>
+{
+    public int Compare(double x, double y)
+    {
+        return y.CompareTo(x);
+    }
+}
 }

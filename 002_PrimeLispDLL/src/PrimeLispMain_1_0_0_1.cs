@@ -791,7 +791,7 @@ namespace PrimeLisp_DLL
             cdr = null;
         }
 
-        public LispList(object car1, object cdr1)
+        public LispList(object car1, object cdr1 = null)
         {
             car = car1;
             cdr = cdr1;

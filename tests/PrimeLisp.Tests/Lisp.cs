@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using PrimeLisp;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PrimeLisp.Tests
+{
+    /// <summary>
+    /// Starts the program as its Main does (Program.Main on an STA thread), then gives the console
+    /// lines the way the Run menu does and reads back what the console shows.
+    /// </summary>
+    public sealed class Lisp : IDisposable
+    {
+        public LispEditor Editor;
+        public readonly Thread Ui;
+
+        public Lisp()
+        {
+            typeof(LispEditor).Assembly.GetType("PrimeLisp.Program").GetField("lispEditor").SetValue(null, null);
+            Ui = new Thread(() => typeof(LispEditor).Assembly.EntryPoint.Invoke(null, null));
+            Ui.SetApartmentState(ApartmentState.STA);
+            Ui.Start();
+            Until(() => (Editor = Program()) != null && Editor.IsHandleCreated);
+            Until(() => On(() => Editor.console.console_text.Text.EndsWith(LispConsole.PROMPT_CHAR + "\n")));
+        }
+
+        public static LispEditor Program()
+        {
+            return (LispEditor)typeof(LispEditor).Assembly.GetType("PrimeLisp.Program").GetField("lispEditor").GetValue(null);
+        }
+
+        public LispConsole Console { get { return Editor.console; } }
+
+        public T On<T>(Func<T> f)
+        {
+            return (T)Editor.Invoke(f);
+        }
+
+        public void On(Action f)
+        {
+            Editor.Invoke(f);
+        }
+
+        public static void Until(Func<bool> done, int seconds = 30)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!done())
+            {
+                if (DateTime.Now > end) throw new TimeoutException();
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// Queues the lines as console input and returns what the console printed for them, without
+        /// the prompts and the "Time taken" lines.
+        /// </summary>
+        public string Eval(params string[] lines)
+        {
+            int start = On(() =>
+            {
+                Console.currentInput = new List<string>(lines);
+                Console.enter_pressed = true;
+                return Console.console_text.Text.LastIndexOf(LispConsole.PROMPT_CHAR);
+            });
+            string text = null;
+            Until(() => (text = On(() =>
+            {
+                string t = Console.console_text.Text;
+                bool done = Console.currentInput.Count == 0 && t.LastIndexOf(LispConsole.PROMPT_CHAR) > start
+                    && t.EndsWith(LispConsole.PROMPT_CHAR + "\n");
+                return done ? t.Substring(start + 1, t.Length - start - 3) : null;
+            })) != null);
+            return Regex.Replace(text, @"\s*Time taken:\S* sec\.", "").Trim();
+        }
+
+        public void Dispose()
+        {
+            On(() => Editor.Close());
+            Ui.Join(30000);
+        }
+    }
+}
