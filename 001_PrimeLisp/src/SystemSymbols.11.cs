@@ -597,7 +597,7 @@ namespace PrimeLisp
 			}
 			// The values of data2 are written into data1 at the given indices; data1 is changed in
 			// place and is returned.
-			data2.Set_Extract(data1, indices);
+			data1.Set_Extract(data2, indices);
 			return data1;
 		}			// end of Set_Extract
 

@@ -1003,6 +1003,8 @@ public class Crystal
             throw new CrystalException("Incorrect first parameter sizes");
         if (a.sizes[n - 2] != m)
             throw new CrystalException("Incorrect first parameter sizes");
+        if (b.sizes.Length > 0 && b.sizes[b.sizes.Length - 1] != m)
+            throw new CrystalException("Incompatible parameters");
 
         if (a.sizes.Length == b.sizes.Length)
         {
@@ -1097,7 +1099,7 @@ public class Crystal
             lenn[n - 1] = q;
             Crystal res = new Crystal(lenn);
             int m1 = 1;
-            for (int i = 0; i < n; i++)
+            for (int i = 0; i < n - 1; i++)
             {
                 m1 *= (int)a.sizes[i];
                 if (b.sizes[i] != a.sizes[i])
