@@ -140,7 +140,7 @@ namespace PrimeLisp
         {
             return c == ')' || c == '(' || c <= ' '
                 || c == '\"' || c == '\'' || c == '`'
-                || c == ']' || c == '[';
+                || c == ']' || c == '[' || extended_syntax && c == '}';
         }
         bool CloseBracket(char c)
         {
@@ -590,6 +590,7 @@ namespace PrimeLisp
         public object Read()
         {
             read_levels = null;
+            extended_syntax = symbols.vars.TryGetValue("*extended_syntax*", out object ext) && ext != null;
             object   output = ReadItem();
             if (output == null) return null;
             if (output.GetType() == typeof(NoItem))

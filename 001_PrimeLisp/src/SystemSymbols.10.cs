@@ -472,8 +472,9 @@ namespace PrimeLisp
         }
 
         /// <summary>
-        /// (with-handler fn form) evaluates form; any exception calls fn with two strings, the
-        /// message and the exception source, and fn's result becomes the value.
+        /// (with-handler fn form) evaluates form; any error calls fn with two strings, the
+        /// message and the exception source, and fn's result becomes the value. A throw,
+        /// return-from or go passes through, as in if-error.
         /// </summary>
         public static object With_Handler(object args1, LispContext context)
         {
@@ -491,6 +492,7 @@ namespace PrimeLisp
             {
                 return SysEvaluate(elements[1], context);
             }
+            catch (SafeException ex) { throw ex; }
             catch (LispException ex)
             {
                 return EvaluateDefunLambda(fn, new LispList(new LispString(ex.Message), new LispList(new LispString(ex.Source), null)), context);

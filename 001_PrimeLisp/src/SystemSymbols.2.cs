@@ -143,6 +143,7 @@ namespace PrimeLisp {
             AddForm("generic-function-p", new StandardForm(User_Generic_Function_P));
             AddForm("user-generic-function-p", new StandardForm(User_Generic_Function_P));
             AddForm("system-generic-function-p", new StandardForm(System_Generic_Function_P));
+            AddForm("system-form-p", new StandardForm(System_Form_P));
 
             // class type predicates
             AddForm("classp", new StandardForm(Classp));
@@ -192,6 +193,7 @@ namespace PrimeLisp {
             AddForm("if", new StandardForm(If));
             AddForm("if-error", new StandardForm(If_Error));
             AddForm("ignore-errors", new StandardForm(Ignore_Errors));
+            AddForm("with-handler", new StandardForm(With_Handler));
             AddForm("quote", new StandardForm(Quote));
             AddForm("backquote", new StandardForm(Backquote));
 
@@ -341,6 +343,7 @@ namespace PrimeLisp {
             AddForm("thread-sleep", new StandardForm(Multithreading.Thread_Sleep));
             AddForm("thread-wait", new StandardForm(Multithreading.Thread_Wait));
             AddForm("thread-collection", new StandardForm(Multithreading.Thread_Collection));
+            AddForm("threadp", new StandardForm(Threadp));
 
             AddForm("solve-linear", new StandardForm(Solve_Linear));
 
@@ -372,6 +375,7 @@ namespace PrimeLisp {
             AddSystemClass("<basic-array>", "", typeof(object));
 
             AddForm("create-window", new StandardForm(LispGraphics.Create_Window));
+            AddForm("windowp", new StandardForm(Windowp));
 
             ShowFormThread.Initialise();
             GraphWindow.Initialise();
