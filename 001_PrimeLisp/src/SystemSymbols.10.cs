@@ -505,7 +505,7 @@ namespace PrimeLisp
 
     /// <summary>
     /// (eval expr) evaluates its argument, preprocesses the result and evaluates it again; any
-    /// failure in the second stage yields nil instead of an error.
+    /// error in the second stage yields nil, while a throw, return-from or go passes through.
     /// </summary>
     public static object Eval(object args1, LispContext context)
     {
@@ -520,6 +520,7 @@ namespace PrimeLisp
         result = context.symbols.PreprocessExpression(result);
         return SysEvaluate(result, context);
       }
+      catch (SafeException ex) { throw ex; }
       catch
       {
         return null;

@@ -651,81 +651,81 @@ namespace PrimeLisp {
         static public object EvaluateDefunLambda(FunctionValue fn, object args1, LispContext context) {
             // The depth counter is shared by every call, so more than 400 nested user-function
             // calls at once raise a stack-overflow error instead of overflowing the .NET stack.
-            // Each path that leaves normally must decrement it again, or the limit drifts lower
-            // over a session.
+            // Every exit, a throw included, decrements it again in the finally block, or the limit
+            // would drift lower over a session.
             recursive_counter++;
+            try {
+                if (recursive_counter > 400) {
+                    throw new LispException("ERROR: STACK OVERFLOW", 0, 0, "POSSIBLE INFINITE RECURSION");
+                }
 
-            if (recursive_counter > 400) {
-                throw new LispException("ERROR: STACK OVERFLOW", 0, 0, "POSSIBLE INFINITE RECURSION");
-            }
+                object result;
 
-            object result;
+                if (fn.parm_names != null) {
+                    Pairs p = new Pairs();
+                    object args = args1;
+                    int parm_length = fn.parm_names.Length;
+                    int j = -1;
+                    object expr = null;
 
-            if (fn.parm_names != null) {
-                Pairs p = new Pairs();
-                object args = args1;
-                int parm_length = fn.parm_names.Length;
-                int j = -1;
-                object expr = null;
+                    if (parm_length != 0) {
+                        // Next has already advanced args past the current expression when the loop
+                        // breaks at the first surplus argument, so that argument is put back in
+                        // front of args for the &rest parameter.
+                        while (LispList.Next(out expr, ref args)) {
+                            ++j;
+                            // When there are more arguments than named parameters, the call is an
+                            // error only if the function has no &rest parameter. With a &rest
+                            // parameter the loop stops and the remaining arguments are left for it.
+                            if (j >= parm_length && fn.rest_name == null) {
+                                throw new LispException(context, "ERROR: incorrect number of paramters", 0, 0, "FUNCTION:" + fn.name + " " + context.symbols.print.Text(args));
+                            }
+                            else if (j >= parm_length) {
+                                args = new LispList(expr, args);
+                                break;
+                            }
 
-                if (parm_length != 0) {
-                    // Next has already advanced args past the current expression when the loop
-                    // breaks at the first surplus argument. So args then starts at the argument
-                    // after it, not at it.
-                    while (LispList.Next(out expr, ref args)) {
-                        ++j;
-                        // When there are more arguments than named parameters, the call is an
-                        // error only if the function has no &rest parameter. With a &rest
-                        // parameter the loop stops and the remaining arguments are left for it.
-                        if (j >= parm_length && fn.rest_name == null) {
-                            throw new LispException(context, "ERROR: incorrect number of paramters", 0, 0, "FUNCTION:" + fn.name + " " + context.symbols.print.Text(args));
+                            p.Add(fn.parm_names[j], SysEvaluate(expr, context));
                         }
-                        else if (j >= parm_length) {
-                            break;
-                        }
+                    }
 
-                        p.Add(fn.parm_names[j], SysEvaluate(expr, context));
+                    if (fn.rest_name != null) {
+                        // Arguments bound to the &rest parameter are evaluated here in order, after
+                        // the named parameters. For (f 1 2 3) with parameters (a &rest r), a is bound
+                        // to 1 and r to the list (2 3).
+                        p.Add(fn.rest_name, EvaluateAllList((LispList)args, context));
+                    }
+
+                    // j counts the arguments that were bound, starting at -1. For example, with three
+                    // named parameters and two arguments, j is 1, which is less than 2, so too few
+                    // arguments is an error.
+                    if (j < parm_length - 1) {
+                        throw new LispException(context, "ERROR: incorrect number of paramters", 0, 0, "FUNCTION:" + fn.name + " " + context.symbols.print.Text(args));
+                    }
+
+                    // A function that carries its own context is evaluated in that closure's variable
+                    // environment, while dynamic bindings always come from the caller.
+                    if (fn.context != null) {
+                        result = EvaluateSequence(fn.body, fn.context.AddVarPairs(p, context.dynStack));
+                    }
+                    else {
+                        result = EvaluateSequence(fn.body, context.AddVarPairs(p, context.dynStack));
                     }
                 }
-
-                if (fn.rest_name != null) {
-                    // Arguments bound to the &rest parameter are evaluated here in order, after
-                    // the named parameters. For (f 1 2 3) with parameters (a &rest r), a is bound
-                    // to 1 and r to the list (2 3).
-                    p.Add(fn.rest_name, EvaluateAllList((LispList)args, context));
-                }
-
-                // j counts the arguments that were bound, starting at -1. For example, with three
-                // named parameters and two arguments, j is 1, which is less than 2, so too few
-                // arguments is an error.
-                if (j < parm_length - 1) {
-                    throw new LispException(context, "ERROR: incorrect number of paramters", 0, 0, "FUNCTION:" + fn.name + " " + context.symbols.print.Text(args));
-                }
-
-                // A function that carries its own context is evaluated in that closure's variable
-                // environment, while dynamic bindings always come from the caller.
-                if (fn.context != null) {
-                    result = EvaluateSequence(fn.body, fn.context.AddVarPairs(p, context.dynStack));
+                else if ((System.Object)args1 != null) {
+                    throw new LispException(context, "ERROR: incorrect number of paramters", 0, 0, "FUNCTION:" + fn.name + " " + context.symbols.print.Text(args1));
                 }
                 else {
-                    result = EvaluateSequence(fn.body, context.AddVarPairs(p, context.dynStack));
+                    // A function without a parameter list is called with no arguments. It evaluates
+                    // its body in its defining variable and function stacks, with the caller's dynamic
+                    // stack.
+                    result = EvaluateSequence(fn.body, new LispContext(fn.context.varStack, context.dynStack, fn.context.fnStack, context.symbols, context.path));
                 }
+                return result;
             }
-            else if ((System.Object)args1 != null) {
-                // The counter is decremented before throwing here so that a call with the wrong
-                // number of arguments does not use up part of the depth budget.
+            finally {
                 recursive_counter--;
-                throw new LispException(context, "ERROR: incorrect number of paramters", 0, 0, "FUNCTION:" + fn.name + " " + context.symbols.print.Text(args1));
             }
-            else {
-                // A function without a parameter list is called with no arguments. It evaluates
-                // its body in its defining variable and function stacks, with the caller's dynamic
-                // stack.
-                result = EvaluateSequence(fn.body, new LispContext(fn.context.varStack, context.dynStack, fn.context.fnStack, context.symbols, context.path));
-            }
-
-            recursive_counter--;
-            return result;
         }
 
         static public object EvaluateMacroLambda(FunctionValue fn, object args1, LispContext context) {

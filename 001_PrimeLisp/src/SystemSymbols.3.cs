@@ -155,9 +155,6 @@ public partial class SystemSymbols {
         } else {  
           FunctionValue found_fn = context.fnStack.Find(first_symbol.name);
           if (found_fn != null) {
-            // The function found on fnStack is cached on the symbol. Later calls then take the
-            // user_fn branch and skip the stack search, even from a different context.
-            first_symbol.user_fn = found_fn;
             if (context.symbols.debug) {
               context.path = new TypedList<string>(first_symbol.name, context.path);
             }
@@ -533,7 +530,8 @@ public partial class SystemSymbols {
           if (temp != null) {
             LispSymbol cmd = temp.car as LispSymbol;
             if (cmd == null) {
-              is_command = Backquote(temp, context);
+              is_command = Backquote(new LispList(temp), context);
+              is_command = new LispList(new LispSymbol("quote", context.symbols), new LispList(new LispList(is_command)));
             } else if (cmd.name == "backquote") {
               // A nested backquote is expanded twice and kept quoted, so the inner level is not
               // evaluated with the outer one.
@@ -639,7 +637,7 @@ public partial class SystemSymbols {
       long v = Number.LongValue(SysEvaluate(list1.car, context));
       if (v <= 0) {
         Number.eps = 0.0;
-        return 0;
+        return 0L;
       } else {
         Number.eps = 1/Math.Pow(10,v);
         return v; 

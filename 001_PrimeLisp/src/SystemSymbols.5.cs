@@ -482,7 +482,7 @@ namespace PrimeLisp {
                     tmp = flist.car;
                     tmplist = tmp as LispList;
                     // function-definition ::= (name parameter-list . body)
-                    if (tmplist == null || tmplist.Count != 3) {
+                    if (tmplist == null || tmplist.Count < 3) {
                         throw new LispException(context, "ERROR: flet", 0, 0,
                             "INCORRECT FUNCTION LIST:" + context.symbols.print.Text(args2));
                     }
@@ -493,7 +493,7 @@ namespace PrimeLisp {
                     }
 
                     paramlist = tmplist.cdr as LispList;
-                    // paramlist.car is the lambda list and paramlist.cdr is the one-form body.
+                    // paramlist.car is the lambda list and paramlist.cdr is the body.
                     ProcessDefunParams("lambda", paramlist.car as LispList, out s, out restparam,
                         context); // (square (x))
                     newfun[sym1.name] =
@@ -563,7 +563,7 @@ namespace PrimeLisp {
                     tmp = flist.car;
                     tmplist = tmp as LispList;
                     // function-definition ::= (name parameter-list . body)
-                    if (tmplist == null || tmplist.Count != 3) {
+                    if (tmplist == null || tmplist.Count < 3) {
                         throw new LispException(context, "ERROR: labels", 0, 0,
                             "INCORRECT FUNCTION LIST:" + context.symbols.print.Text(args2));
                     }

@@ -108,11 +108,14 @@ namespace PrimeLisp
             }
         }
         /// <summary>
-        /// The same rules as eql, usable from C#. The arguments must not be null, because GetType
-        /// is called on both.
+        /// The same rules as eql, usable from C#. nil is eql only to nil.
         /// </summary>
         public static bool Eql_Compare(object p1, object p2)
         {
+            if (p1 == null || p2 == null)
+            {
+                return p1 == p2;
+            }
             LispSymbol sym1 = p1 as LispSymbol;
             LispSymbol sym2 = p2 as LispSymbol;
             if (sym1 != null && sym2 != null)

@@ -712,7 +712,7 @@ private object PreprocessExpression (object ex)
         la.AddDotted(old_el);
         lcell = la.Result();
         // PARSE AND MAYBE PREPROCESS THE RESULT
-        if (lcell.car.GetType() == typeof(LispSymbol)) {
+        if (lcell.car is LispSymbol) {
             LispSymbol symbol = lcell.car as LispSymbol;
             FunctionValue func;
             // Any name found in the function table stops here: a user function that is not a macro

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
@@ -77,6 +78,15 @@ namespace PrimeLisp.Tests
                 return done ? t.Substring(start + 1, t.Length - start - 3) : null;
             })) != null);
             return Regex.Replace(text, @"\s*Time taken:\S* sec\.", "").Trim();
+        }
+
+        /// <summary>
+        /// Presses the Pause key in the console (KeyValue 19).
+        /// </summary>
+        public void Pause()
+        {
+            On(() => typeof(LispConsole).GetMethod("console_text_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Console, new object[] { Console.console_text, new KeyEventArgs(Keys.Pause) }));
         }
 
         public void Dispose()
