@@ -140,11 +140,13 @@ namespace PrimeLisp
 				if (pos != 0)
 					line.Append(f.Substring(0, pos));
 
-				// A '~' as the last character ends the loop and the trailing '~' is dropped,
-				// because f is never shortened here.
+				// A '~' as the last character ends the loop and the trailing '~' is dropped.
 				pos++;
 				if (pos >= f.Length)
+				{
+					f = "";
 					break;  // ergo continue printing
+				}
 
 				if (f[pos] == '~')
 				{
@@ -363,7 +365,7 @@ namespace PrimeLisp
 			escape_off = true;
 			// The element loop only runs when x is a LispList; any other value is printed whole.
 			// Each element is followed by a space.
-			if (x.GetType() != typeof(LispList))
+			if (!(x is LispList))
 				Print(x);
 			else
 			{
@@ -1010,9 +1012,10 @@ namespace PrimeLisp
 								object x = arg[1];
 								object y = null;
 								while (LispList.Next(out y, ref x))
+								{
 									Print(y);
-								if (cdr.cdr != null)
 									line.Append(" ");
+								}
 							}
 							else if (s.name == "list")
 							{

@@ -680,12 +680,11 @@ namespace PrimeLisp
                             }
                             catch
                             {
-                                // These failures are returned as a value, not thrown.
-                                return new LispException("INCORRECT CHARACTER SYNTAX",
+                                throw new LispException("INCORRECT CHARACTER SYNTAX",
                                 line_number, 0, "#\\" + s);
                             }
                         }
-                        return new LispException("INCORRECT CHARACTER SYNTAX",
+                        throw new LispException("INCORRECT CHARACTER SYNTAX",
                                 line_number, 0, "#\\" + s);
                     }
                     // Block comment; reaching "|#" lowers opened, after which the loop continues
@@ -710,6 +709,7 @@ namespace PrimeLisp
                             }
                             NextChar();
                         }
+                        continue;
                     }
                     if (current_char == '\'')
                     {

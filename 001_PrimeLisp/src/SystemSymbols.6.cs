@@ -292,7 +292,7 @@ namespace PrimeLisp {
                 throw new LispException(context, "ERROR: user-macro-p", 0, 0, "INCORRECT NUMBER OF ARGUMENTS:0");
             if (args.Count == 1) {
                 object val = SysEvaluate(args.car, context);
-                return BoolTest(PrimeLisp.SystemSymbols.UserFunction_Test(val));
+                return BoolTest(PrimeLisp.SystemSymbols.UserMacro_Test(val));
             }
             throw new LispException(context, "ERROR: user-macro-p", 0, 0, "INCORRECT ARGUMENTS:" + context.symbols.print.TextElems(args));
         }
