@@ -142,9 +142,8 @@ namespace PrimeLisp
                 throw new LispException(context, "ERROR: text-stream::print:", 0, 0, 
                     "INCORRECT NUMBER OF ARGUMENTS:0");
             TextStream ts = w as TextStream;
-            // The argument is not evaluated here, unlike in the open functions, so the object is
-            // handed over as it was received.
-            ts.Print(t.car);
+            // The argument is evaluated here, as in every other method.
+            ts.Print(SystemSymbols.SysEvaluate(t.car, context));
             return null;
         }
 
@@ -162,7 +161,7 @@ namespace PrimeLisp
                 throw new LispException(context, "ERROR: text-stream::prin1:", 0, 0, 
                     "INCORRECT NUMBER OF ARGUMENTS:0");
             TextStream ts = w as TextStream;
-            ts.Prin1(t.car);
+            ts.Prin1(SystemSymbols.SysEvaluate(t.car, context));
             return null;
         }
 
@@ -180,7 +179,7 @@ namespace PrimeLisp
                 throw new LispException(context, "ERROR: text-stream::princ:", 0, 0,
                     "INCORRECT NUMBER OF ARGUMENTS:0");
             TextStream ts = w as TextStream;
-            ts.Princ(t.car);
+            ts.Princ(SystemSymbols.SysEvaluate(t.car, context));
             return null;
         }
 
@@ -193,13 +192,14 @@ namespace PrimeLisp
         /// <returns></returns>
         public static object TextStream1Read_(object w, object args1, LispContext context)
         {
-            // read takes exactly one argument, which is also passed on unevaluated.
+            // read takes exactly one argument, the value given at the end of the stream, which is
+            // evaluated here too.
             LispList t = args1 as LispList;
             if (t == null || t.cdr != null)
                 throw new LispException(context, "ERROR: text-stream::read:", 0, 0,
                     "INCORRECT NUMBER OF ARGUMENTS:0");
             TextStream ts = w as TextStream;
-            return ts.Read(t.car);
+            return ts.Read(SystemSymbols.SysEvaluate(t.car, context));
         }
 
 
@@ -248,7 +248,7 @@ namespace PrimeLisp
             // Float records are fixed at 8, so the size argument only matters for integer files.
             int nbyte = 8;
             if (!float_type)
-                nbyte = Number.IntValue(SystemSymbols.SysEvaluate(t.car, context));
+                nbyte = Number.IntValue(obj);
             t = t.cdr as LispList;
             bool read_only = false;
             if (t != null)

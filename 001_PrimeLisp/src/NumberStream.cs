@@ -133,9 +133,8 @@ namespace PrimeLisp
 			{
 				// At the end of the file null is returned, so callers can tell end of data apart
 				// from a value of zero.
-				if (f.Position != f.Length)
+				if (f.Read(buffer, 0, buffer.Length) == buffer.Length)
 				{
-					f.Read(buffer, 0, buffer.Length);
 					ok = true;
 					return BufferToLong();
 				}
@@ -317,9 +316,8 @@ namespace PrimeLisp
 		{
 			try
 			{
-				if (f.Position != f.Length)
+				if (f.Read(buffer, 0, 8) == 8)
 				{
-					f.Read(buffer, 0, 8);
 					ok = true;
 					return BufferToDouble();
 				}

@@ -213,12 +213,12 @@ namespace PrimeLisp
         }
 
         /// <summary>
-        /// Gives a token-ending bracket, quote or backquote back to the reader so the next ReadItem
-        /// sees it. Whitespace is simply dropped.
+        /// Gives a token-ending bracket, quote, backquote or whitespace back to the reader so the
+        /// next ReadItem (which skips whitespace) or ReadLine sees it.
         /// </summary>
         public void UnreadDelimeters()
         {
-            if (BracketType(current_char) != -1 || current_char == '\"'
+            if (BracketType(current_char) != -1 || current_char <= ' ' || current_char == '\"'
                 || current_char == '\'' || current_char == '`') Unread(current_char);
         }
         enum SymbolMode
@@ -243,11 +243,11 @@ namespace PrimeLisp
         /// </summary>
         public LispString ReadLine()
         {
-            if (input_string.Length == 0 || input_string[index] == '\n')
+            if (index >= input_string.Length || input_string[index] == '\n')
                 GetInput();
             int eol_index = input_string.LastIndexOf('\n');
             if (eol_index != -1)
-                input_string = input_string.Substring(0, eol_index);
+                input_string = input_string.Substring(index, eol_index - index);
             LispString result = new LispString(input_string);
             SkipLine();
             return result;

@@ -282,7 +282,7 @@ namespace PrimeLisp
 				// 1000-byte file gives 250; a remainder is dropped by long division. A size below
 				// 8 makes size / 8 zero, and the resulting division error is caught below and
 				// answers NIL.
-				long length = file.Length / (size / 8);
+				long length = file.Length / (System.Math.Abs(size) / 8);
 				// The stream is closed before returning so the file is not left open; if the
 				// division throws, this line is skipped.
 				file.Close();
