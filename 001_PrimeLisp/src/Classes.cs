@@ -165,13 +165,11 @@ namespace PrimeLisp
                     }
                     else if (op.name == ":initform")
                     {
-                        // Unlike the other keys, the value here is not checked to be a symbol and
-                        // the init form is keyed by it, while the lambda body is built from the
-                        // whole slot spec l4.
-                        LispSymbol op2 = l2 as LispSymbol;
+                        // The init form, any expression, is kept by slot name as the one-form body
+                        // of a lambda over the defining context.
                         FunctionValue f = new FunctionValue("lambda", new string[0], "", false,
-                             new LispList(l4, null), context);
-                        c.init_forms[op2.name] = f;
+                             new LispList(l2, null), context);
+                        c.init_forms[slot_name.name] = f;
                     }
                     else
                     {
@@ -254,7 +252,7 @@ namespace PrimeLisp
                 }
                 // The initarg name is looked up in the object's initarg-to-slot map; an unknown
                 // initarg gives null and raises an error.
-                string slot_name = x.init_access[u.name];
+                x.init_access.TryGetValue(u.name, out string slot_name);
                 if (slot_name == null)
                 {
                     throw new LispException(context, "ERROR: create. CLASS NAME:" + c.class_name, 0, 0,
@@ -274,7 +272,7 @@ namespace PrimeLisp
             foreach (string nm in form_backup.Keys)
             {
                 FunctionValue ff = form_backup[nm] as FunctionValue;
-                x.slots[nm] = SystemSymbols.SysEvaluate(ff.body,
+                x.slots[nm] = SystemSymbols.SysEvaluate(ff.body.car,
                      new LispContext(ff.context.varStack, context.dynStack, ff.context.fnStack, context.symbols, context.path));
             }
             return x;
@@ -409,7 +407,7 @@ namespace PrimeLisp
 
         /// <summary>
         /// Parses a method lambda list; a parameter is a symbol or (name class). Plain symbols get
-        /// the &lt;standard-object&gt; signature, so they match any object.
+        /// the &lt;object&gt; signature, so they match any object.
         /// </summary>
         public static void ProcessMethodParams(string function_name, LispList defun_params,
                                                             out string[] parms, out string[] signatures,
@@ -427,7 +425,7 @@ namespace PrimeLisp
             List<string> parm_list = new List<string>();
             List<string> signature_list = new List<string>();
             LispList l = defun_params;
-            string signature_class = context.symbols.GetClassSignatureByName("<standard-object>");
+            string signature_class = context.symbols.GetClassSignatureByName("<object>");
             while (l != null)
             {
                 LispSymbol x = l.car as LispSymbol;

@@ -81,9 +81,6 @@ namespace PrimeLisp
       int len1 = param_signatures.Length;
 
       // Check whether the number of parameters is acceptable
-      if (len1 > len)
-        return false;
-
       if (len < len1 && this.rest_name == null)
       {
         return false;
@@ -157,6 +154,8 @@ namespace PrimeLisp
 
       if (this.TryGetValue(key, out spm))
       {
+        // A method with the same signature replaces the one defined before it.
+        spm.RemoveAll(m => string.Join(" ", m.signatures) == string.Join(" ", method.signatures) && (m.rest_name == null) == (method.rest_name == null));
         spm.Add(method);
       }
       else

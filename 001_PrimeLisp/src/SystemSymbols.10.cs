@@ -841,9 +841,8 @@ namespace PrimeLisp
                 throw new LispException(context, "ERROR: instancep", 0, 0,
                    "SECOND ARGUMENT IS NOT A CLASS:" + context.symbols.print.Text(b));
             }
-            // a and b are symbols here, and this test compares them with Type objects by
-            // reference.
-            if(a == typeof(Null) && b == typeof(LispSymbol))
+            // <null> is a subclass of <symbol> as well as of <list>.
+            if(context.symbols.GetClassName(a) == "<null>" && context.symbols.GetClassName(b) == "<symbol>")
             {
                 return SystemSymbols.TrueSymbol;
             }

@@ -200,14 +200,22 @@ public partial class SystemSymbols {
                     }
                     return so.slots[value];
                   }
+                  // A :boundp name answers whether the slot holds a value; a slot never set holds "".
+                  if (so.boundp_access.TryGetValue(first_symbol.name, out value)) {
+                    if (context.symbols.debug) {
+                      context.path = path;
+                    }
+                    return BoolTest(!"".Equals(so.slots[value]));
+                  }
                 }
               } else if (iLen == 2) {
                 // A method with exactly one parameter, it can be a setter
                 object a_value2 = a_value;
                 // A two-argument call like (name value obj) writes value into the slot of obj that
                 // write_access maps to name, and returns value. The second argument is evaluated
-                // here, and it is evaluated again further down if no setter matches.
-                UserDefinedObject so_in_second = SysEvaluate(rest[1], context) as UserDefinedObject;
+                // once, here; if no setter matches, the fallback below gets its value quoted.
+                object b_value = SysEvaluate(rest[1], context);
+                UserDefinedObject so_in_second = b_value as UserDefinedObject;
                 if (so_in_second != null) {
                   string value = null;
                   bool found = so_in_second.write_access.TryGetValue(first_symbol.name, out value);
@@ -219,6 +227,7 @@ public partial class SystemSymbols {
                     return a_value2;
                   }
                 }
+                rest = new LispList(rest.car, new LispList(new LispList(new LispSymbol("quote", context.symbols), new LispList(b_value))));
               }
               LispList o1;
               string[] SIGN;
