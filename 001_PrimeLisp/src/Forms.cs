@@ -112,6 +112,8 @@ namespace PrimeLisp
                 try
                 {
                     Program.lispEditor.text_editor.Text = txt.Substring(0, index) + r + txt.Substring(index + f.Length);
+                    // Next adds the find text's length, so the search goes on after the replacement.
+                    index += r.Length - f.Length;
                     Next();
                 }
                 catch { }

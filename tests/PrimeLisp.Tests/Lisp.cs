@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -89,9 +90,40 @@ namespace PrimeLisp.Tests
                 .Invoke(Console, new object[] { Console.console_text, new KeyEventArgs(Keys.Pause) }));
         }
 
+        /// <summary>
+        /// Calls a private handler or method of the program's forms on the UI thread.
+        /// </summary>
+        public object Call(object target, string method, params object[] args)
+        {
+            return On(() => target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args));
+        }
+
+        public static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        /// <summary>
+        /// Waits for the message box that the UI thread shows, closes it and returns its form.
+        /// </summary>
+        public Form CloseMessageBox()
+        {
+            Form box = null;
+            Until(() => On(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"))) != null));
+            On(() => box.Close());
+            return box;
+        }
+
+        /// <summary>
+        /// Closes the editor without its question about saving the text.
+        /// </summary>
         public void Dispose()
         {
-            On(() => Editor.Close());
+            On(() =>
+            {
+                typeof(LispEditor).GetField("ask_to_save_text", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Editor, false);
+                Editor.Close();
+            });
             Ui.Join(30000);
         }
     }

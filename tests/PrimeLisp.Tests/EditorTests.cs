@@ -1,0 +1,89 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace PrimeLisp.Tests
+{
+    public class EditorTests
+    {
+        [Fact]
+        public void ClosingTheEditorEndsTheProgramsMessageLoop()
+        {
+            Lisp lisp = new Lisp();
+            lisp.On(() => lisp.Editor.Close());
+            Assert.True(lisp.Ui.Join(10000));
+        }
+
+        [Fact]
+        public void TypedTextKeepsTheSchemesColourAndTheTitleShowsTheColumn()
+        {
+            using (Lisp lisp = new Lisp())
+            {
+                MyRichTextBox text = lisp.Editor.text_editor;
+                lisp.Call(lisp.Editor, "scientificToolStripMenuItem_Click", null, EventArgs.Empty);
+                foreach (string c in new[] { "(", "a", ")", "b" })
+                    lisp.On(() => text.SelectedText = c);
+                lisp.On(() => lisp.Editor.ignore_selection = true);
+                Assert.Equal("Lime Lime Lime Lime", lisp.On(() => string.Join(" ", new[] { 0, 1, 2, 3 }.Select(i => { text.Select(i, 1); return text.SelectionColor.Name; }))));
+                lisp.On(() => lisp.Editor.ignore_selection = false);
+                lisp.On(() => { text.Text = "a\nbc\nabcdefg"; text.Select(9, 0); });
+                Assert.EndsWith("line: 00003 pos: 005", lisp.On(() => lisp.Editor.Text));
+                lisp.Call(lisp.Editor, "standardToolStripMenuItem_Click", null, EventArgs.Empty);
+            }
+        }
+
+        [Fact]
+        public void PrintWritesTheFileToTheDefaultPrinter()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "print-" + Guid.NewGuid().ToString("N") + ".lisp");
+            File.WriteAllText(file, "(defun printed-function (x) x)");
+            string pdfs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+            DateTime start = DateTime.Now.AddSeconds(-1);
+            using (Lisp lisp = new Lisp())
+            {
+                lisp.Call(lisp.Editor, "PrintDocument", file);
+            }
+            string text = null;
+            Lisp.Until(() => Directory.Exists(pdfs) && (text = Directory.GetFiles(pdfs, "*.pdf")
+                .Where(f => File.GetLastWriteTime(f) >= start).Select(PdfText).FirstOrDefault(t => t.Contains("printed-function"))) != null, 60);
+            Assert.Contains("(defun printed-function (x) x)", text);
+            File.Delete(file);
+        }
+
+        private static string PdfText(string pdf)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -") { RedirectStandardOutput = true, UseShellExecute = false }))
+            {
+                string text = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return text;
+            }
+        }
+
+        [Fact]
+        public void ReplaceOffersEveryMatchAndReplaceAllTheRest()
+        {
+            using (Lisp lisp = new Lisp())
+            {
+                MyRichTextBox text = lisp.Editor.text_editor;
+                lisp.On(() => text.Text = "abcabc abc");
+                lisp.Call(lisp.Editor, "replaceToolStripMenuItem_Click", null, EventArgs.Empty);
+                Form dialog = lisp.On(() => lisp.Editor.OwnedForms.First(f => f is ReplaceDialog));
+                lisp.On(() => { Lisp.Field<TextBox>(dialog, "find_text").Text = "abc"; Lisp.Field<TextBox>(dialog, "replace_text").Text = "x"; });
+                lisp.Call(dialog, "start_button_Click", null, EventArgs.Empty);
+                lisp.Call(dialog, "replace_button_Click", null, EventArgs.Empty);
+                Assert.Equal("xabc abc|1|3", lisp.On(() => text.Text + "|" + text.SelectionStart + "|" + text.SelectionLength));
+                lisp.Call(dialog, "replace_button_Click", null, EventArgs.Empty);
+                Assert.Equal("xx abc|3", lisp.On(() => text.Text + "|" + text.SelectionStart));
+                lisp.On(() => lisp.Editor.BeginInvoke(new Action(() => lisp.Call(dialog, "replace_all_button_Click", null, EventArgs.Empty))));
+                lisp.CloseMessageBox();
+                Assert.Equal("xx x", lisp.On(() => text.Text));
+                lisp.On(() => dialog.Close());
+            }
+        }
+    }
+}
