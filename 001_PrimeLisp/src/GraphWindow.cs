@@ -4,8 +4,8 @@ using PrimeLisp_DLL;
 namespace PrimeLisp
 {
 	/// <summary>
-	/// Runs each graph form as a modal dialog on its own thread, and keeps every window in the
-	/// static list.
+	/// Runs each graph form in its own message loop on its own thread, not modally, and keeps
+	/// every window in the static list.
 	/// </summary>
 	public class GraphWindow : SysClass
 	{
@@ -23,7 +23,7 @@ namespace PrimeLisp
 		public static void GraphRun(object g)
 		{
 			FunctionGraph gr = g as FunctionGraph;
-			gr.ShowDialog();
+			System.Windows.Forms.Application.Run(gr);
 		}
 
 		delegate void SimpleDelegate();

@@ -28,6 +28,7 @@ namespace PrimeLisp
                 Text = title;
             }
             Owner = parent;
+            StartPosition = FormStartPosition.Manual;
             Location = new Point(x0,y0);
             Icon = (System.Drawing.Icon)
                 (resources.GetObject("$this.Icon"));
@@ -232,6 +233,11 @@ namespace PrimeLisp
         /// </summary>
         public void MousePosition(uint color, string font_name, int font_size, float[] points)
         {
+            // The form is touched only on its own thread, like ShowFormThread.Refresh.
+            if (InvokeRequired) {
+                Invoke(new MethodInvoker(() => MousePosition(color, font_name, font_size, points)));
+                return;
+            }
             brush = GetBrushFromColor(color);
             font = GetFontFromString(font_name,font_size);
             this.points = points;
@@ -269,6 +275,10 @@ namespace PrimeLisp
         public void Plot(string name, uint[] colors, int[] points,
                 string font_name = null, int font_size = 0, int orientation = 0, string text = null)
         {
+            if (InvokeRequired) {
+                Invoke(new MethodInvoker(() => Plot(name, colors, points, font_name, font_size, orientation, text)));
+                return;
+            }
             // Each plot adds a persistent Paint handler, so all shapes are redrawn on every
             // repaint in the order they were added.
             Paint += new PaintEventHandler((object o, PaintEventArgs arg) => {

@@ -66,8 +66,9 @@ namespace PrimeLisp
             public Thread thread;
 
             /// <summary>
-            /// A completed result takes precedence over thread state. ThreadState is compared with
-            /// ==, so combined flags and states such as WaitSleepJoin or Unstarted report waiting.
+            /// A completed result takes precedence over thread state. Any of the stop and abort flags
+            /// reports aborted (Mono combines them, as in Stopped|AbortRequested); states such as
+            /// WaitSleepJoin or Unstarted report waiting.
             /// </summary>
             public object Status()
             {
@@ -76,7 +77,7 @@ namespace PrimeLisp
                     return result.result;
                 if (state == ThreadState.Running)
                     return ThreadRunningSymbol;
-                if (state == ThreadState.Aborted || state == ThreadState.Stopped || state == ThreadState.AbortRequested)
+                if ((state & (ThreadState.Aborted | ThreadState.Stopped | ThreadState.AbortRequested)) != 0)
                     return ThreadAbortedSymbol;
                 return ThreadWaitingSymbol;
             }

@@ -10,10 +10,10 @@ namespace PrimeLisp {
 
         public void DisplayForm()
         {
-            // The form is shown modally on its own thread, which then runs its message loop until
-            // it closes.
+            // The form runs its own message loop on this thread until it closes; it is not modal,
+            // so the editor and the console go on taking input.
             Program.lispEditor.forms.Add(form);
-            form.ShowDialog();
+            Application.Run(form);
         }
 
         public static void Initialise()
@@ -38,6 +38,9 @@ namespace PrimeLisp {
             // Starting display here means the form is shown as soon as this object is built.
             display = new Thread(DisplayForm);
             display.Start();
+            // Drawing is marshalled onto the form's thread, which owns the form once its handle
+            // exists.
+            while (!form.IsHandleCreated) Thread.Sleep(10);
         }
 
         public void Refresh()

@@ -427,9 +427,9 @@ namespace PrimeLisp
 
             try
             {
-                string title = SysEvaluate(l.car, context) as string;
-                string xTitle = SysEvaluate(l[1], context) as string;
-                string yTitle = SysEvaluate(l[2], context) as string;
+                string title = (SysEvaluate(l.car, context) as LispString)?.ToString();
+                string xTitle = (SysEvaluate(l[1], context) as LispString)?.ToString();
+                string yTitle = (SysEvaluate(l[2], context) as LispString)?.ToString();
 
                 double xMin = Number.val(SysEvaluate(l[3], context));
                 double xMax = Number.val(SysEvaluate(l[4], context));
@@ -467,7 +467,7 @@ namespace PrimeLisp
                     // already be a number.
                     color[i] = Number.IntValue(cl[i]);
                 }
-                var Fg = new FunctionGraph(title, xTitle, yTitle, xMin, xMax, yMin, yMax, data, false, xGridNum, yGridNum, color);
+                var Fg = new FunctionGraph(title, xTitle, yTitle, xMin, xMax, yMin, yMax, data, false, 0xFFFFFF, 0x000000, color);
                 return new GraphWindow(Fg);
             }
             catch
@@ -491,9 +491,9 @@ namespace PrimeLisp
 
             try
             {
-                string title = SysEvaluate(l.car, context) as string;
-                string xTitle = SysEvaluate(l[1], context) as string;
-                string yTitle = SysEvaluate(l[2], context) as string;
+                string title = (SysEvaluate(l.car, context) as LispString)?.ToString();
+                string xTitle = (SysEvaluate(l[1], context) as LispString)?.ToString();
+                string yTitle = (SysEvaluate(l[2], context) as LispString)?.ToString();
 
                 double xMin = Number.val(SysEvaluate(l[3], context));
                 double xMax = Number.val(SysEvaluate(l[4], context));
@@ -529,7 +529,7 @@ namespace PrimeLisp
                 }
                 // The true flag is the only difference from the line graph in how the graph is
                 // built; it selects bar drawing.
-                var Fg = new FunctionGraph(title, xTitle, yTitle, xMin, xMax, yMin, yMax, data, true, xGridNum, yGridNum, color);
+                var Fg = new FunctionGraph(title, xTitle, yTitle, xMin, xMax, yMin, yMax, data, true, 0xFFFFFF, 0x000000, color);
                 return new GraphWindow(Fg);
             }
             catch
