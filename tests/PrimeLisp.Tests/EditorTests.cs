@@ -37,6 +37,62 @@ namespace PrimeLisp.Tests
         }
 
         [Fact]
+        public void OpenSaveLoadClearFindAndAbout()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            string program = Path.Combine(dir, "program.lisp");
+            File.WriteAllText(program, "(defun opened-fn () 'opened)\n(defglobal opened-value 5)\n");
+            using (Lisp lisp = new Lisp())
+            {
+                MyRichTextBox text = lisp.Editor.text_editor;
+                lisp.Post(lisp.Editor, "fileToolStripMenuItem1_Click");
+                lisp.ChooseFile(program);
+                Lisp.Until(() => lisp.On(() => text.Text).Contains("opened-fn"));
+
+                lisp.On(() => text.Text = "(saved text)");
+                lisp.Post(lisp.Editor, "save_menu_Click");
+                lisp.ChooseFile(Path.Combine(dir, "saved.lisp"));
+                Lisp.Until(() => File.Exists(Path.Combine(dir, "saved.lisp")) && File.ReadAllText(Path.Combine(dir, "saved.lisp")).Contains("(saved text)"));
+
+                lisp.Post(lisp.Editor, "load_menu_Click");
+                lisp.ChooseFile(program);
+                Lisp.Until(() => lisp.On(() => lisp.Console.console_text.Text).Contains("opened-value"));
+                Assert.Equal("(opened 5)", lisp.Eval("(list (opened-fn) opened-value)"));
+
+                lisp.Call(lisp.Editor, "clear_menu_Click", null, EventArgs.Empty);
+                Assert.Equal("", lisp.On(() => text.Text));
+
+                lisp.On(() => text.Text = "ab ab");
+                lisp.Call(lisp.Editor, "findToolStripMenuItem_Click", null, EventArgs.Empty);
+                Form find = lisp.On(() => lisp.Editor.OwnedForms.First(f => f is FindDialog));
+                lisp.On(() => Lisp.Field<TextBox>(find, "textBox1").Text = "ab");
+                lisp.Call(find, "start_button_Click", null, EventArgs.Empty);
+                lisp.Call(find, "next_button_Click", null, EventArgs.Empty);
+                Assert.Equal("3 2", lisp.On(() => text.SelectionStart + " " + text.SelectionLength));
+                lisp.On(() => find.Close());
+
+                lisp.Post(lisp.Editor, "AboutMenu_Click");
+                Assert.Contains("Copyright", Lisp.Field<string>(lisp.CloseMessageBox(), "msgbox_text"));
+            }
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void FontSizeAndSchemeComeBackAfterARestart()
+        {
+            using (Lisp lisp = new Lisp())
+            {
+                lisp.On(() => { Lisp.Field<ToolStripMenuItem>(lisp.Editor, "font_12_menu").PerformClick(); Lisp.Field<ToolStripMenuItem>(lisp.Editor, "brightToolStripMenuItem").PerformClick(); });
+            }
+            using (Lisp lisp = new Lisp())
+            {
+                Assert.Equal("12 Yellow", lisp.On(() => lisp.Editor.text_editor.Font.Size + " " + lisp.Editor.text_editor.ForeColor.Name));
+                lisp.On(() => { Lisp.Field<ToolStripMenuItem>(lisp.Editor, "font_10_menu").PerformClick(); Lisp.Field<ToolStripMenuItem>(lisp.Editor, "standardToolStripMenuItem").PerformClick(); });
+            }
+        }
+
+        [Fact]
         public void PrintWritesTheFileToTheDefaultPrinter()
         {
             string file = Path.Combine(Path.GetTempPath(), "print-" + Guid.NewGuid().ToString("N") + ".lisp");

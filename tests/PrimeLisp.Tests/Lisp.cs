@@ -100,7 +100,33 @@ namespace PrimeLisp.Tests
 
         public static T Field<T>(object target, string name)
         {
-            return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+            Type type = target.GetType();
+            while (type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance) == null) type = type.BaseType;
+            return (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        /// <summary>
+        /// Runs a private handler of a form later on the UI thread, for handlers that show a dialog.
+        /// </summary>
+        public void Post(object target, string method)
+        {
+            On(() => Editor.BeginInvoke(new Action(() => Call(target, method, null, EventArgs.Empty))));
+        }
+
+        /// <summary>
+        /// Types a path into the file dialog that the UI thread shows and presses its Open or Save
+        /// button.
+        /// </summary>
+        public void ChooseFile(string path)
+        {
+            Form dialog = null;
+            Until(() => On(() => (dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm")) != null));
+            On(() =>
+            {
+                object fileDialog = Field<object>(dialog, "owner");
+                Field<ComboBox>(fileDialog, "fileNameComboBox").Text = path;
+                Field<Button>(fileDialog, "openSaveButton").PerformClick();
+            });
         }
 
         /// <summary>
