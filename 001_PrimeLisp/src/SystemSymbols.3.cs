@@ -133,23 +133,6 @@ public partial class SystemSymbols {
             context.path = new TypedList<string>(first_symbol.name, context.path);
           }
           res = first_symbol.fn(rest, context);
-        } else if (first_symbol.user_fn != null) {
-          FunctionValue found_fn = first_symbol.user_fn;
-          // user_fn was already checked to be non-null above, so this branch cannot be reached.
-          if (found_fn == null) {
-            throw new LispException(context, "ERROR: evaluation", 0,0, "the function or macro is undefined:" + first_symbol.name);
-          }
-          if (context.symbols.debug) {
-            context.path = new TypedList<string>(first_symbol.name, context.path);
-          }
-          if (found_fn.macro) {
-            object expr = EvaluateMacroLambda(found_fn, rest, context);
-            // A macro expansion is evaluated again in the caller's context, so the expansion's own
-            // symbols resolve there.
-            res = SysEvaluate(expr, context);
-          } else {
-            res = EvaluateDefunLambda(found_fn, rest, context);
-          }
         } else if (context.symbols.foreignFunctions.TryGetValue(first_symbol.name, out System.Reflection.MethodInfo func_info)) {
            res = ForeignFunction.Execute(func_info, rest, context);
         } else {  

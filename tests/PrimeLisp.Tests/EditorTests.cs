@@ -15,7 +15,7 @@ namespace PrimeLisp.Tests
         {
             Lisp lisp = new Lisp();
             lisp.On(() => lisp.Editor.Close());
-            Assert.True(lisp.Ui.Join(10000));
+            Assert.True(lisp.Ended.WaitOne(10000));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -14,19 +15,36 @@ namespace PrimeLisp.Tests
 {
     /// <summary>
     /// Starts the program as its Main does (Program.Main on an STA thread), then gives the console
-    /// lines the way the Run menu does and reads back what the console shows.
+    /// lines the way the Run menu does and reads back what the console shows. Every start runs on
+    /// the same UI thread, one after another, as in a process of the program's own: Mono's X11
+    /// driver keeps some windows on the first thread that used it.
     /// </summary>
     public sealed class Lisp : IDisposable
     {
+        private static readonly BlockingCollection<Action> starts = new BlockingCollection<Action>();
+
         public LispEditor Editor;
-        public readonly Thread Ui;
+        /// <summary>
+        /// Set when Program.Main has returned.
+        /// </summary>
+        public readonly ManualResetEvent Ended = new ManualResetEvent(false);
+
+        static Lisp()
+        {
+            Thread ui = new Thread(() => { foreach (Action start in starts.GetConsumingEnumerable()) start(); });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+        }
 
         public Lisp()
         {
             typeof(LispEditor).Assembly.GetType("PrimeLisp.Program").GetField("lispEditor").SetValue(null, null);
-            Ui = new Thread(() => typeof(LispEditor).Assembly.EntryPoint.Invoke(null, null));
-            Ui.SetApartmentState(ApartmentState.STA);
-            Ui.Start();
+            starts.Add(() =>
+            {
+                typeof(LispEditor).Assembly.EntryPoint.Invoke(null, null);
+                Ended.Set();
+            });
             Until(() => (Editor = Program()) != null && Editor.IsHandleCreated);
             Until(() => On(() => Editor.console.console_text.Text.EndsWith(LispConsole.PROMPT_CHAR + "\n")));
         }
@@ -150,7 +168,7 @@ namespace PrimeLisp.Tests
                 typeof(LispEditor).GetField("ask_to_save_text", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Editor, false);
                 Editor.Close();
             });
-            Ui.Join(30000);
+            Assert.True(Ended.WaitOne(30000), "the program's message loop did not end");
         }
     }
 }
