@@ -53,7 +53,7 @@ namespace PrimeLisp.Tests
                 lisp.On(() => text.Text = "(saved text)");
                 lisp.Post(lisp.Editor, "save_menu_Click");
                 lisp.ChooseFile(Path.Combine(dir, "saved.lisp"));
-                Lisp.Until(() => File.Exists(Path.Combine(dir, "saved.lisp")) && File.ReadAllText(Path.Combine(dir, "saved.lisp")).Contains("(saved text)"));
+                Lisp.Until(() => { try { return File.ReadAllText(Path.Combine(dir, "saved.lisp")).Contains("(saved text)"); } catch (IOException) { return false; } });
 
                 lisp.Post(lisp.Editor, "load_menu_Click");
                 lisp.ChooseFile(program);

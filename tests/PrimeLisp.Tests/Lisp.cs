@@ -29,9 +29,20 @@ namespace PrimeLisp.Tests
         /// </summary>
         public readonly ManualResetEvent Ended = new ManualResetEvent(false);
 
+        /// <summary>
+        /// A window of the UI thread that outlives each program run, for Nudge.
+        /// </summary>
+        private static Control uiWindow;
+
         static Lisp()
         {
-            Thread ui = new Thread(() => { foreach (Action start in starts.GetConsumingEnumerable()) start(); });
+            Thread ui = new Thread(() =>
+            {
+                uiWindow = new Control();
+                uiWindow.CreateControl();
+                IntPtr handle = uiWindow.Handle;
+                foreach (Action start in starts.GetConsumingEnumerable()) start();
+            });
             ui.SetApartmentState(ApartmentState.STA);
             ui.IsBackground = true;
             ui.Start();
@@ -158,6 +169,13 @@ namespace PrimeLisp.Tests
             return box;
         }
 
+        private static void Nudge()
+        {
+            Type xplat = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI");
+            MethodInfo post = xplat.GetMethod("PostMessage", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+            post.Invoke(null, new object[] { uiWindow.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, 0), IntPtr.Zero, IntPtr.Zero });
+        }
+
         /// <summary>
         /// Closes the editor without its question about saving the text.
         /// </summary>
@@ -168,7 +186,11 @@ namespace PrimeLisp.Tests
                 typeof(LispEditor).GetField("ask_to_save_text", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Editor, false);
                 Editor.Close();
             });
-            Assert.True(Ended.WaitOne(30000), "the program's message loop did not end");
+            // Mono's GetMessage runs Invoke callbacks itself, so a close made inside the console's
+            // wait loop is seen by the message loop only at its next message, which a real session
+            // always brings; here an empty one is posted.
+            for (int i = 0; i < 60 && !Ended.WaitOne(500); i++) Nudge();
+            Assert.True(Ended.WaitOne(0), "the program's message loop did not end");
         }
     }
 }
