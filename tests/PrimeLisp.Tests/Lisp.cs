@@ -39,7 +39,6 @@ namespace PrimeLisp.Tests
             Thread ui = new Thread(() =>
             {
                 uiWindow = new Control();
-                uiWindow.CreateControl();
                 IntPtr handle = uiWindow.Handle;
                 foreach (Action start in starts.GetConsumingEnumerable()) start();
             });
