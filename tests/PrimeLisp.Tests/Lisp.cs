@@ -171,7 +171,8 @@ namespace PrimeLisp.Tests
         private static void Nudge()
         {
             Type xplat = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI");
-            MethodInfo post = xplat.GetMethod("PostMessage", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+            MethodInfo post = xplat.GetMethods(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
+                .First(m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
             post.Invoke(null, new object[] { uiWindow.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, 0), IntPtr.Zero, IntPtr.Zero });
         }
 
