@@ -20,7 +20,7 @@ static double eliminate(double *a, double *rhs, int m, int n)
         int piv = col;
         for (int r = col + 1; r < m; r++)
             if (fabs(a[r * m + col]) > fabs(a[piv * m + col])) piv = r;
-        if (fabs(a[piv * m + col]) <= 1e-13 * scale || scale == 0.0) return 0.0;
+        if (fabs(a[piv * m + col]) <= 1e-13 * scale) return 0.0;
         if (piv != col) {
             for (int c = 0; c < m; c++) {
                 double t = a[col * m + c]; a[col * m + c] = a[piv * m + c]; a[piv * m + c] = t;
@@ -78,28 +78,13 @@ int Multiply(double *c, double *a, double *b, int k, int m, int p, int n)
     return 0;
 }
 
+/* Matrix times vector and vector times matrix are products with one column or one row. */
 int MultiplyMV(double *c, double *a, double *b, int k, int m, int n)
 {
-    for (int i = 0; i < k; i++) {
-        double *ai = a + (long)i * m * n, *bi = b + (long)i * n;
-        for (int r = 0; r < m; r++) {
-            double s = 0.0;
-            for (int t = 0; t < n; t++) s += ai[r * n + t] * bi[t];
-            c[(long)i * m + r] = s;
-        }
-    }
-    return 0;
+    return Multiply(c, a, b, k, m, n, 1);
 }
 
 int MultiplyVM(double *c, double *b, double *a, int k, int m, int n)
 {
-    for (int i = 0; i < k; i++) {
-        double *ai = a + (long)i * m * n, *bi = b + (long)i * m;
-        for (int col = 0; col < n; col++) {
-            double s = 0.0;
-            for (int t = 0; t < m; t++) s += bi[t] * ai[t * n + col];
-            c[(long)i * n + col] = s;
-        }
-    }
-    return 0;
+    return Multiply(c, b, a, k, 1, m, n);
 }
