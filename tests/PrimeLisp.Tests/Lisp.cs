@@ -22,6 +22,10 @@ namespace PrimeLisp.Tests
     public sealed class Lisp : IDisposable
     {
         private static readonly BlockingCollection<Action> starts = new BlockingCollection<Action>();
+        /// <summary>
+        /// Program.lispEditor, the editor that Program.Main runs.
+        /// </summary>
+        private static readonly FieldInfo editorField = typeof(LispEditor).Assembly.GetType("PrimeLisp.Program").GetField("lispEditor");
 
         public LispEditor Editor;
         /// <summary>
@@ -49,19 +53,14 @@ namespace PrimeLisp.Tests
 
         public Lisp()
         {
-            typeof(LispEditor).Assembly.GetType("PrimeLisp.Program").GetField("lispEditor").SetValue(null, null);
+            editorField.SetValue(null, null);
             starts.Add(() =>
             {
                 typeof(LispEditor).Assembly.EntryPoint.Invoke(null, null);
                 Ended.Set();
             });
-            Until(() => (Editor = Program()) != null && Editor.IsHandleCreated);
+            Until(() => (Editor = (LispEditor)editorField.GetValue(null)) != null && Editor.IsHandleCreated);
             Until(() => On(() => Editor.console.console_text.Text.EndsWith(LispConsole.PROMPT_CHAR + "\n")));
-        }
-
-        public static LispEditor Program()
-        {
-            return (LispEditor)typeof(LispEditor).Assembly.GetType("PrimeLisp.Program").GetField("lispEditor").GetValue(null);
         }
 
         public LispConsole Console { get { return Editor.console; } }
@@ -128,9 +127,10 @@ namespace PrimeLisp.Tests
 
         public static T Field<T>(object target, string name)
         {
-            Type type = target.GetType();
-            while (type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance) == null) type = type.BaseType;
-            return (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+            FieldInfo field = null;
+            for (Type type = target.GetType(); field == null; type = type.BaseType)
+                field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+            return (T)field.GetValue(target);
         }
 
         /// <summary>
