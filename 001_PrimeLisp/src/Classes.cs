@@ -344,9 +344,11 @@ namespace PrimeLisp
             object result = null;
 
             TypedList<MethodValue> primary_list = values["*primary*"] as TypedList<MethodValue>;
-            TypedList<MethodValue> after_list = values["*after*"] as TypedList<MethodValue>;
-            // Taken and cleared before the primary runs, so after methods run once, after the
-            // outermost primary has returned.
+            // Taken in reverse, most specific last, and cleared before the primary runs, so after
+            // methods run once, after the outermost primary has returned.
+            TypedList<MethodValue> after_list = null;
+            for (TypedList<MethodValue> a = values["*after*"] as TypedList<MethodValue>; a != null; a = a.cdr as TypedList<MethodValue>)
+                after_list = new TypedList<MethodValue>(a.car, after_list);
             values["*after*"] = null;
             if (primary_list != null)
             {

@@ -138,7 +138,7 @@ namespace PrimeLisp
             StringComparison cmp = StringComparison.InvariantCulture;
             if (ignore)
                 cmp = StringComparison.InvariantCultureIgnoreCase;
-            while (index != -1)
+            while (index != -1 && f.Length != 0)
                 if (index != -1)
                 {
                     try
@@ -150,7 +150,7 @@ namespace PrimeLisp
                         index += r.Length;
                         index = txt.IndexOf(f, index, cmp);
                     }
-                    catch { }
+                    catch { index = -1; }
                 }
             if (k != 0)
                 Program.lispEditor.text_editor.Text = txt;

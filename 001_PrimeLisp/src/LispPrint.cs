@@ -761,7 +761,8 @@ namespace PrimeLisp
 					line.Append(val);
 				else
 				{
-					if (prev_item)
+					// The list and vector printers write their own separators.
+					if (prev_item && line.Length > 0 && " ([".IndexOf(line[line.Length - 1]) < 0)
 						line.Append(" ");
 					if ((val > ' ') && (val < 127) || (val == '`'))
 						line.Append("#\\" + val);

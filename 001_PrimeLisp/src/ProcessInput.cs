@@ -692,6 +692,7 @@ namespace PrimeLisp
                     if (current_char == '|')
                     {
                         int opened = 1;
+                        NextChar();
                         for (; ; )
                         {
                             if (current_char == '|')
@@ -707,7 +708,8 @@ namespace PrimeLisp
                                     }
                                 }
                             }
-                            NextChar();
+                            else
+                                NextChar();
                         }
                         continue;
                     }

@@ -132,7 +132,7 @@ namespace PrimeLisp
                     {
                         // The logarithm is taken of -arg1, so it never sees a negative number
                         // here.
-                        return even * Math.Exp(arg2 * Math.Log(-arg1 ));
+                        return PrimeLisp_DLL.Number.Convert(even * Math.Exp(arg2 * Math.Log(-arg1 )));
                     }
                 }
             }

@@ -935,9 +935,9 @@ public class Crystal
                 }
 
         Crystal r = SolveExtended(g, fxy);
+        if (r == null) return null;
         Crystal res = new Crystal(new long[] { m, n });
-        // The flat coefficients are reused under an m x n shape; their count is m * n as long as
-        // the solve succeeded.
+        // The flat coefficients are reused under an m x n shape; their count is m * n.
         res.v = r.v;
         return res;
     }
@@ -977,6 +977,7 @@ public class Crystal
                     }
 
         Crystal r = SolveExtended(g, fxyz);
+        if (r == null) return null;
         Crystal res = new Crystal(new long[] { m, n, p });
         res.v = r.v;
         return res;
@@ -1152,7 +1153,7 @@ public class Crystal
     public static Crystal operator /(Crystal b, Crystal a)
     {
         if (a.sizes.Length == b.sizes.Length)
-            return Solve(a, b.Trans()).Trans();
+            return Solve(a, b.Trans())?.Trans();
         return Solve(a, b);
     }
 
@@ -1321,7 +1322,7 @@ public class Crystal
         Crystal res1 = Solve(this, res);
         // Solve is given the identity as the right-hand side with the same rank as this, so each
         // solution comes back row-wise and Trans turns it into the inverse.
-        return res1.Trans();
+        return res1?.Trans();
     }
 
     /// <summary>

@@ -13,18 +13,23 @@
    determinant; 0 when the matrix is singular. */
 static double eliminate(double *a, double *rhs, int m, int n)
 {
-    double det = 1.0, scale = 0.0;
-    for (int i = 0; i < m * m; i++)
-        if (fabs(a[i]) > scale) scale = fabs(a[i]);
+    /* Each pivot is compared with the largest entry of its own row as given. */
+    double det = 1.0, scale[m];
+    for (int r = 0; r < m; r++) {
+        scale[r] = 0.0;
+        for (int c = 0; c < m; c++)
+            if (fabs(a[r * m + c]) > scale[r]) scale[r] = fabs(a[r * m + c]);
+    }
     for (int col = 0; col < m; col++) {
         int piv = col;
         for (int r = col + 1; r < m; r++)
             if (fabs(a[r * m + col]) > fabs(a[piv * m + col])) piv = r;
-        if (fabs(a[piv * m + col]) <= 1e-13 * scale) return 0.0;
+        if (fabs(a[piv * m + col]) <= 1e-13 * scale[piv]) return 0.0;
         if (piv != col) {
             for (int c = 0; c < m; c++) {
                 double t = a[col * m + c]; a[col * m + c] = a[piv * m + c]; a[piv * m + c] = t;
             }
+            double s = scale[col]; scale[col] = scale[piv]; scale[piv] = s;
             for (int j = 0; j < n; j++) {
                 double t = rhs[j * m + col]; rhs[j * m + col] = rhs[j * m + piv]; rhs[j * m + piv] = t;
             }

@@ -27,6 +27,21 @@ namespace PrimeLisp.Tests
         }
 
         [Fact]
+        public void ABadlyScaledMatrixIsNotSingular()
+        {
+            Assert.Equal(1.0, (double)new PrimeLisp_DLL.Crystal(new long[] { 2, 2 }, new[] { 1e-7, 0, 0, 1e7 }).Det(), 12);
+            Assert.Equal("t", lisp.Eval("(crystal= (solve-linear [[1e-7 0] [0 1e7]] [1 1]) [1e7 1e-7])"));
+        }
+
+        [Fact]
+        public void DivisionByASingularMatrixAndAFitWithTooFewPointsGiveNil()
+        {
+            Assert.Equal("nil", lisp.Eval("(crystal/ [[1 2] [2 4]] [[1 2] [2 4]])"));
+            Assert.Equal("nil", lisp.Eval("(polyfit [[0 0] [1 1]] [1 2] 2 2)"));
+            Assert.Equal("nil", lisp.Eval("(polyfit [[0 0 0] [1 1 1]] [1 2] 2 2 2)"));
+        }
+
+        [Fact]
         public void DividesByAMatrix()
         {
             Assert.Equal("[[4 3] [2 1]]", lisp.Eval("(crystal/ [[2 1] [4 3]] [[0 1] [1 0]])"));

@@ -138,6 +138,16 @@ namespace PrimeLisp.Tests
                 lisp.On(() => lisp.Editor.BeginInvoke(new Action(() => lisp.Call(dialog, "replace_all_button_Click", null, EventArgs.Empty))));
                 lisp.CloseMessageBox();
                 Assert.Equal("xx x", lisp.On(() => text.Text));
+                // An empty Find field, and a current match that the edited text no longer holds.
+                lisp.On(() => Lisp.Field<TextBox>(dialog, "find_text").Text = "");
+                lisp.On(() => lisp.Editor.BeginInvoke(new Action(() => lisp.Call(dialog, "replace_all_button_Click", null, EventArgs.Empty))));
+                Assert.Equal("0 replacements", Lisp.Field<string>(lisp.CloseMessageBox(), "msgbox_text"));
+                lisp.On(() => { Lisp.Field<TextBox>(dialog, "find_text").Text = "x"; text.Text = "abcx"; });
+                lisp.Call(dialog, "start_button_Click", null, EventArgs.Empty);
+                lisp.On(() => text.Text = "ab");
+                lisp.On(() => lisp.Editor.BeginInvoke(new Action(() => lisp.Call(dialog, "replace_all_button_Click", null, EventArgs.Empty))));
+                Assert.Equal("0 replacements", Lisp.Field<string>(lisp.CloseMessageBox(), "msgbox_text"));
+                Assert.Equal("ab", lisp.On(() => text.Text));
                 lisp.On(() => dialog.Close());
             }
         }

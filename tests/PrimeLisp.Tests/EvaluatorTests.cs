@@ -73,6 +73,12 @@ namespace PrimeLisp.Tests
         }
 
         [Fact]
+        public void ExptOfANegativeBaseIsAnInteger()
+        {
+            Assert.Equal("(-8 t)", lisp.Eval("(list (expt -2 3) (integerp (expt -2 3)))"));
+        }
+
+        [Fact]
         public void PrecisionZeroIsAnInteger()
         {
             Assert.Equal("(0 t)", lisp.Eval("(let ((p (precision 0))) (precision 12) (list p (integerp p)))"));

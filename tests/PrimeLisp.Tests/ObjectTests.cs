@@ -57,6 +57,22 @@ namespace PrimeLisp.Tests
         }
 
         [Fact]
+        public void AfterMethodsRunMostSpecificLast()
+        {
+            lisp.Eval("(defglobal calls nil)");
+            lisp.Eval("(defclass <opt> () ())");
+            lisp.Eval("(defclass <opt3> (<opt>) ())");
+            foreach (string c in new[] { "<opt>", "<opt3>" })
+            {
+                string n = c.Trim('<', '>');
+                lisp.Eval("(defmethod order :before ((x " + c + ")) (setq calls (cons 'b-" + n + " calls)))");
+                lisp.Eval("(defmethod order :after ((x " + c + ")) (setq calls (cons 'a-" + n + " calls)))");
+            }
+            lisp.Eval("(defmethod order ((x <opt>)) (setq calls (cons 'p-opt calls)))");
+            Assert.Equal("(b-opt3 b-opt p-opt a-opt a-opt3)", lisp.Eval("(progn (order (create (class <opt3>))) (reverse calls))"));
+        }
+
+        [Fact]
         public void SecondArgumentOfAMethodIsEvaluatedOnce()
         {
             lisp.Eval("(defmethod two ((a <integer>) (b <integer>)) (+ a b))");

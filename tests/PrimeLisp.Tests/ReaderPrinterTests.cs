@@ -17,6 +17,17 @@ namespace PrimeLisp.Tests
             Assert.Equal("3", lisp.Eval("#|c|#(+ 1 2)"));
             Assert.Equal("car", lisp.Eval("#|c|#'car"));
             Assert.Equal("(1 2)", lisp.Eval("(list 1 #|c|#2)"));
+            Assert.Equal("5", lisp.Eval("#||# 5"));
+            Assert.Equal("6", lisp.Eval("#|a||# 6"));
+        }
+
+        [Fact]
+        public void CharactersInListsAndVectorsAreSeparatedByOneSpace()
+        {
+            Assert.StartsWith("(\"s\" #\\c #\\space)", lisp.Eval("(prin1 (list \"s\" #\\c #\\space))"));
+            Assert.Equal("\"(1 \\\"a\\\" #\\\\b)\"", lisp.Eval("(let ((s (create-string-output-stream))) (format s \"~S\" (list 1 \"a\" #\\b)) (get-output-stream-string s))"));
+            Assert.Equal("(#\\a #\\space)", lisp.Eval("'(#\\a #\\space)"));
+            Assert.Equal("#(\"a\" #\\b)", lisp.Eval("(vector \"a\" #\\b)"));
         }
 
         [Fact]
