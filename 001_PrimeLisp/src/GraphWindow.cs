@@ -4,8 +4,8 @@ using PrimeLisp_DLL;
 namespace PrimeLisp
 {
 	/// <summary>
-	/// Runs each graph form in its own message loop on its own thread, not modally, and keeps
-	/// every window in the static list.
+	/// Shows each graph form on the editor's UI thread, not modally, and keeps every window in
+	/// the static list.
 	/// </summary>
 	public class GraphWindow : SysClass
 	{
@@ -15,15 +15,14 @@ namespace PrimeLisp
 		public GraphWindow(FunctionGraph start)
 		{
 			f = start;
-			s = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(GraphRun));
-			s.Start(start);
+			GraphRun(start);
 			list.Add(this);
 		}
 
 		public static void GraphRun(object g)
 		{
 			FunctionGraph gr = g as FunctionGraph;
-			System.Windows.Forms.Application.Run(gr);
+			Program.lispEditor.Invoke(new System.Windows.Forms.MethodInvoker(gr.Show));
 		}
 
 		delegate void SimpleDelegate();
@@ -31,8 +30,8 @@ namespace PrimeLisp
 		public void Close()
 		{
 
-			// The form belongs to its own thread, so a close from another thread is marshalled
-			// onto it.
+			// The form belongs to the editor's UI thread, so a close from another thread is
+			// marshalled onto it.
 			if (f.InvokeRequired)
 			{
 				f.Invoke(new SimpleDelegate(Close));
@@ -40,8 +39,6 @@ namespace PrimeLisp
 			}
 
 			f.Shut();
-			// Gives the dialog thread time to shut down before returning.
-			System.Threading.Thread.Sleep(500);
 		}
 
 		public static void Initialise()

@@ -233,7 +233,7 @@ namespace PrimeLisp
         /// </summary>
         public void MousePosition(uint color, string font_name, int font_size, float[] points)
         {
-            // The form is touched only on its own thread, like ShowFormThread.Refresh.
+            // The form is touched only on the editor's UI thread, like ShowFormThread.Refresh.
             if (InvokeRequired) {
                 Invoke(new MethodInvoker(() => MousePosition(color, font_name, font_size, points)));
                 return;

@@ -10,10 +10,10 @@ namespace PrimeLisp {
 
         public void DisplayForm()
         {
-            // The form runs its own message loop on this thread until it closes; it is not modal,
-            // so the editor and the console go on taking input.
+            // The form is shown on the editor's UI thread, which owns every window; it is not
+            // modal, so the editor and the console go on taking input.
             Program.lispEditor.forms.Add(form);
-            Application.Run(form);
+            Program.lispEditor.Invoke(new MethodInvoker(form.Show));
         }
 
         public static void Initialise()
@@ -35,12 +35,8 @@ namespace PrimeLisp {
         public ShowFormThread(LispGraph form1)
         {
             form = form1;
-            // Starting display here means the form is shown as soon as this object is built.
-            display = new Thread(DisplayForm);
-            display.Start();
-            // Drawing is marshalled onto the form's thread, which owns the form once its handle
-            // exists.
-            while (!form.IsHandleCreated) Thread.Sleep(10);
+            // Displaying here means the form is shown as soon as this object is built.
+            DisplayForm();
         }
 
         public void Refresh()

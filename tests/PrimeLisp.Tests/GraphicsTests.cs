@@ -40,6 +40,17 @@ namespace PrimeLisp.Tests
         }
 
         [Fact]
+        public void TheConsoleScrollsAndAnswersWhileWindowsAreOpen()
+        {
+            lisp.Eval("(defglobal w2 (create-window \"Demo\" 100 500 400 300 #xFFFFFF nil))");
+            lisp.Eval("(defglobal g2 (line-graph \"L\" \"x\" \"y\" 0 10 0 10 (list (function sin)) 10 5 (list 255)))");
+            lisp.Eval("(defglobal g3 (bar-graph \"B\" \"x\" \"y\" 0 10 0 10 (list (function sin)) 10 5 (list 255) 10))");
+            lisp.Eval("(for ((i 0 (+ i 1))) ((= i 40)) (print i))");
+            Assert.Equal("3", lisp.Eval("(+ 1 2)"));
+            Assert.Equal("(nil t t)", lisp.Eval("(list (close w2) (close g2) (close g3))"));
+        }
+
+        [Fact]
         public void AnAbortedThreadIsReportedAborted()
         {
             Assert.Equal("aborted", lisp.Eval("(let ((th (create-thread (while t (thread-sleep 0.01))))) (thread-sleep 0.2) (abort-thread th) (thread-sleep 0.5) (thread-status th))"));

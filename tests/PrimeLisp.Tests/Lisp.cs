@@ -158,13 +158,15 @@ namespace PrimeLisp.Tests
         }
 
         /// <summary>
-        /// Waits for the message box that the UI thread shows, closes it and returns its form.
+        /// Waits for the message box that the UI thread shows, closes it, waits until it is gone
+        /// and returns its form.
         /// </summary>
         public Form CloseMessageBox()
         {
             Form box = null;
             Until(() => On(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"))) != null));
             On(() => box.Close());
+            Until(() => On(() => !Application.OpenForms.Cast<Form>().Contains(box)));
             return box;
         }
 
