@@ -49,7 +49,10 @@ namespace PrimeLisp
                 index = i;
             }
             else
+            {
+                index = -1;
                 MessageBox.Show("The text is not found", "Find Failure");
+            }
         }
 
         /// <summary>
@@ -72,7 +75,7 @@ namespace PrimeLisp
             StringComparison cmp = StringComparison.InvariantCulture;
             if (ignore)
                 cmp = StringComparison.InvariantCultureIgnoreCase;
-            int i = txt.IndexOf(f, index, cmp);
+            int i = txt.IndexOf(f, Math.Min(index, txt.Length), cmp);
             Program.lispEditor.text_editor.SelectionStart = txt.Length;
             Program.lispEditor.text_editor.SelectionLength = 0;
             if (i != -1)
@@ -214,7 +217,7 @@ namespace PrimeLisp
             StringComparison cmp = StringComparison.InvariantCulture;
             if (ignore)
                 cmp = StringComparison.InvariantCultureIgnoreCase;
-            int i = txt.IndexOf(f, index, cmp);
+            int i = txt.IndexOf(f, Math.Min(index, txt.Length), cmp);
             Program.lispEditor.text_editor.SelectionStart = txt.Length;
             Program.lispEditor.text_editor.SelectionLength = 0;
             if (i != -1)

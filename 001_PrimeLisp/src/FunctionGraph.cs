@@ -78,6 +78,7 @@ namespace PrimeLisp
       this.Text = "LispGraph_NET";
       this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.LispGraph_MouseUp);
       this.Paint += new System.Windows.Forms.PaintEventHandler(this.LispGraph_Paint);
+      this.Resize += new System.EventHandler(this.Graph_Resize);
       this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.LispGraph_MouseDown);
       this.ResumeLayout(false);
 
@@ -94,6 +95,9 @@ namespace PrimeLisp
         {
           components.Dispose();
         }
+        foreach (Pen p in pens) p.Dispose();
+        foreach (Brush b in brushes) b.Dispose();
+        forePen.Dispose(); wbrush.Dispose(); bkbrush.Dispose(); fnt.Dispose();
       }
       base.Dispose(disposing);
     }
@@ -201,12 +205,15 @@ namespace PrimeLisp
 
       if (y1 < 0 && 0 <= y2)
       {
-        // A y_axis of 0 means no tick hit zero. Bars use y_axis as their base, so when 0 is
-        // outside [y1, y2] they start from pixel row 0.
+        // A y_axis of 0 means no tick hit zero. Bars use y_axis as their base, so when every
+        // value is below 0 they start from pixel row 0, and when every value is above it, from
+        // the x axis.
         if (y_axis == 0)
           y_axis = (int)(edge_y + (20 - edge_y) * (0 - y1) / (y2 - y1) + 0.5);
         g.DrawLine(forePen, 120, y_axis, edge_x, y_axis);
       }
+      else if (0 < y1)
+        y_axis = edge_y;
 
       // Each row of fn is one curve with fn_argc + 1 samples spread evenly from x1 to x2; row pl
       // uses pens[pl] and brushes[pl], so fore needs at least as many colours as rows.
@@ -224,9 +231,10 @@ namespace PrimeLisp
         double _y_pos_value = fn[pl, 1];
 
 
-        // Starts at 1 and shifts samples at the end of the body, so the last segment drawn joins
-        // samples fn_argc - 2 and fn_argc - 1; the final sample is never reached.
-        for (int x = 1; x < fn_argc; x++)
+        // Starts at 1 and shifts samples at the end of the body. Lines join every sample up to
+        // fn_argc; bars stop one sample short, as Bar_Graph adds a sample beyond the requested
+        // bars at each end of the range.
+        for (int x = 1; x < fn_argc + (drawBar ? 0 : 1); x++)
         {
           // A segment is skipped unless both ends lie inside [y1, y2]; there is no clipping.
           if ((y1 <= y_pos_value && y_pos_value <= y2) &&
@@ -263,7 +271,7 @@ namespace PrimeLisp
           x_pos_value = x_pos_value + x_inc;
           x2_pos = x_pos_value + x_inc;
           y_pos_value = fn[pl, x];
-          _y_pos_value = fn[pl, x + 1];
+          _y_pos_value = fn[pl, Math.Min(x + 1, fn_argc)];
 
         }
       }

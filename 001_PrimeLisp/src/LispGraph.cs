@@ -207,9 +207,10 @@ namespace PrimeLisp
             float h = this.ClientRectangle.Height;
 
             // Turns the mouse position in client pixels back into logical coordinates, undoing the
-            // scaling in Draw.
-            float realX = X * logicalWidth/w;
-            float realY = Y * logicalHeight/h;
+            // scaling in Draw; fixed-dialog windows are drawn unscaled.
+            bool fixedSize = FormBorderStyle == FormBorderStyle.FixedDialog;
+            float realX = fixedSize ? X : X * logicalWidth/w;
+            float realY = fixedSize ? Y : Y * logicalHeight/h;
             
             // Invalidates the previous label area before moving, so the old text is erased.
             this.Invalidate(new Rectangle(posX-100, posY+15, 200, 50));

@@ -20,7 +20,8 @@ namespace PrimeLisp
 
         /// <summary>
         /// Expects exactly 7 forms: name, x, y, width, height, background colour, and a final flag.
-        /// Every form is evaluated before any check on its type.
+        /// Every form is evaluated before any check on its type. A name that is not a string, such
+        /// as nil, gives a window without a title or control box.
         /// </summary>
         public static Object Create_Window(Object args1, LispContext context)
         {
@@ -55,7 +56,7 @@ namespace PrimeLisp
                 }
                 return new ShowFormThread(
                     new LispGraph(
-                        name.ToString(),
+                        name?.ToString(),
                         ix,
                         iy,
                         iw,

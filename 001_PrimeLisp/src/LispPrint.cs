@@ -207,7 +207,8 @@ namespace PrimeLisp
 							break;
 
 						// A prefix number followed by R or T, for example "~16R" prints in base 16
-						// and "~20T" pads to column 20. Any other character throws.
+						// and "~20T" pads to column 20. Any other character, or a radix below 2,
+						// throws.
 						default:
 							{
 								int number = 0;
@@ -222,7 +223,7 @@ namespace PrimeLisp
 								// Substring below then returns an empty string.
 								if (pos < f.Length)
 								{
-									if (f[pos] == 'R')
+									if (f[pos] == 'R' && number >= 2)
 										PrintRadix(values[pos_counter], number);
 									else if (f[pos] == 'T')
 									{
@@ -257,8 +258,14 @@ namespace PrimeLisp
 		{
 			bool safety = escape_off;
 			escape_off = true;
-			Print(v);
-			escape_off = safety;
+			try
+			{
+				Print(v);
+			}
+			finally
+			{
+				escape_off = safety;
+			}
 		}
 
 		public void PrintBinary(object v)
@@ -278,7 +285,7 @@ namespace PrimeLisp
 
 		public void PrintFloatingPoint(object v)
 		{
-			line.Append(v);
+			line.Append(System.Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture));
 		}
 
 		/// <summary>
@@ -802,7 +809,7 @@ namespace PrimeLisp
 				line.Append("<system-form:>");
 			}
 			else if (tp == typeof(double))
-				line.Append((double)x);
+				line.Append(((double)x).ToString(System.Globalization.CultureInfo.InvariantCulture));
 			else if (tp == typeof(LispList))
 			{
 				LispList list = x as LispList;
@@ -1048,7 +1055,7 @@ namespace PrimeLisp
 					cdr = cdr.cdr as LispList;
 				}
 				// Swaps the trailing separator space for the closing parenthesis.
-				if (line[line.Length - 1] == ' ')
+				if (line.Length > 0 && line[line.Length - 1] == ' ')
 					line[line.Length - 1] = ')';
 				else
 					line.Append(")");

@@ -80,8 +80,9 @@ namespace PrimeLisp
       int len = this.signatures.Length;
       int len1 = param_signatures.Length;
 
-      // Check whether the number of parameters is acceptable
-      if (len < len1 && this.rest_name == null)
+      // Check whether the number of parameters is acceptable: every parameter needs an argument,
+      // and only a rest parameter takes more
+      if (len > len1 || len < len1 && this.rest_name == null)
       {
         return false;
       }

@@ -263,7 +263,7 @@ namespace PrimeLisp
         }
 
         /// <summary>
-        /// Takes seconds and accepts fractions, so 0.25 sleeps 250 ms. Zero returns at once.
+        /// Takes seconds and accepts fractions, so 0.25 sleeps 250 ms. Zero or less returns at once.
         /// </summary>
         public static object Thread_Sleep(object args1, LispContext context)
         {
@@ -273,7 +273,7 @@ namespace PrimeLisp
             if (list.cdr == null)
             {
                 double t = Number.val(SystemSymbols.SysEvaluate(list.car, context));
-                if (t != 0)
+                if (t > 0)
                     System.Threading.Thread.Sleep((int)(t * 1000));
                 return null;
             }

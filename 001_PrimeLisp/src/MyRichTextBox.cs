@@ -25,7 +25,8 @@ namespace PrimeLisp
                 Text = Text.Substring(0,SelectionStart)+tabs+
                    Text.Substring(SelectionStart);
                 SelectionStart = index + tabs.Length;
-                return base.ProcessCmdKey(ref m, keyData);
+                // The key is handled here, so it neither moves the focus nor adds a tab.
+                return true;
             }
 
             if(keyData == (Keys.Shift|Keys.Tab)) {
@@ -40,7 +41,7 @@ namespace PrimeLisp
                     SelectionStart = pos-tabs.Length;
                 }
 
-                return base.ProcessCmdKey(ref m, keyData);
+                return true;
             }
 
             return base.ProcessCmdKey(ref m, keyData);

@@ -70,7 +70,8 @@ namespace PrimeLisp
 
         /// <summary>
         /// Reads and evaluates every expression in the file until the reader throws "End of
-        /// stream", which counts as success. Any other error is printed and gives false.
+        /// stream" outside a list, which counts as success. Any other error is printed and gives
+        /// false.
         /// </summary>
         public static bool Load(string filename, SystemSymbols symbols, LispPrint print, bool print_evaluation)
         {
@@ -96,9 +97,9 @@ namespace PrimeLisp
                 // fs is never null here, since LispException can only come from Read or Evaluate
                 // after the stream is open.
                 fs.Close();
-                // Normal end of file is told apart from real errors only by this message text,
-                // which GetInput sets.
-                if (ex.Message == "End of stream")
+                // Normal end of file is told apart from real errors by this message text, which
+                // GetInput sets, and by no list being left open.
+                if (ex.Message == "End of stream" && input.read_levels == null)
                 {
                     Program.lispEditor.console.console_text.Focus();
                     return true;
@@ -279,14 +280,14 @@ namespace PrimeLisp
                 if (svalue == "1+" || svalue == "1-")
                     return new LispSymbol(svalue, symbols);
                 if (svalue.IndexOf('.') != -1 || svalue.IndexOf('e') != -1 || svalue.IndexOf('E') != -1)
-                    return Double.Parse(svalue);
+                    return Double.Parse(svalue, System.Globalization.CultureInfo.InvariantCulture);
                 try
                 {
                     return Int64.Parse(svalue);
                 }
                 catch
                 {
-                    return Double.Parse(svalue);
+                    return Double.Parse(svalue, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception)

@@ -51,11 +51,11 @@ namespace PrimeLisp {
         }
 
         /// <summary>
-        /// Close runs on the caller's thread, not the form's.
+        /// The form is closed on its own thread, through LispGraphics.CloseForm.
         /// </summary>
         public void Close()
         {
-            form.Close();
+            LispGraphics.CloseForm(form);
             Program.lispEditor.forms.Remove(form);
         }
     }

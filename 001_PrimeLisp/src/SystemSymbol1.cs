@@ -209,9 +209,7 @@ namespace PrimeLisp
             LispList args = args1 as LispList;
             Object carObject = args.car;
             Object val = SysEvaluate(carObject, context);
-            // A nil first value makes GetType throw here, because only a nil argument list is
-            // checked above.
-            Type type = val.GetType();
+            Type type = val?.GetType();
             Object rest = args.cdr;
             Object obj = default;
             if (type == typeof(double) || type == typeof(long))
@@ -250,15 +248,14 @@ namespace PrimeLisp
                 }
                 data1.Add(c);
             }
-            // Any failure while linking the crystals returns nil to the Lisp caller instead of
-            // raising an error.
+            // A failure while linking the crystals is raised as a Lisp error.
             try
             {
                 return Crystal.Link(data1.ToArray());
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                throw new LispException("ERROR: crystal", 0, 0, "INCOMPATIBLE CRYSTALS:" + ex.Message);
             }
         }
 

@@ -287,7 +287,7 @@ namespace PrimeLisp
                     "THE FIRST ARGUMENT IS NOT OF THE RIGHT FORMAT:" + context.symbols.print.Text(elements.car));
             }
             LispSymbol stream = expr.car as LispSymbol;
-            NumberStream num_str = LispStreams.OpenIOFile(expr.cdr, context) as NumberStream;
+            NumberStream num_str = stream == null ? null : LispStreams.OpenIOFile(expr.cdr, context) as NumberStream;
             if (num_str == null)
             {
                 throw new LispException(context, "ERROR: with-open-io-file", 0, 0,
@@ -445,7 +445,7 @@ namespace PrimeLisp
             LispString format = elements.car as LispString;
             if (format == null)
             {
-                throw new LispException(context, "ERROR: format", 0, 0, "INCORRECT FORMAT STRING:" + context.symbols.print.Text(format));
+                throw new LispException(context, "ERROR: format", 0, 0, "INCORRECT FORMAT STRING:" + context.symbols.print.Text(elements.car));
             }
             string fmt = format.ToString();
             elements = elements.cdr as LispList;
@@ -466,6 +466,8 @@ namespace PrimeLisp
                 throw new LispException(context, "ERROR: error", 0, 0, "INCORRECT ARGUMENTS:" + context.symbols.print.Text(elements));
             }
             LispString message = SysEvaluate(elements.car, context) as LispString;
+            if (message == null)
+                throw new LispException(context, "ERROR: error", 0, 0, "INCORRECT ARGUMENTS:" + context.symbols.print.Text(elements));
             elements = elements.cdr as LispList;
             object arg = EvaluateAllList(elements, context);
             throw new LispException(context, message.ToString(), 0, 0, context.symbols.print.Text(arg));

@@ -275,18 +275,17 @@ namespace PrimeLisp
 			}
 			try
 			{
-				System.IO.FileStream file = new System.IO.FileStream(fileName.ToString(), System.IO.FileMode.Open);
+				System.IO.FileStream file = new System.IO.FileStream(fileName.ToString(), System.IO.FileMode.Open, System.IO.FileAccess.Read);
 				if (file == null)
 					return null;
+				long length = file.Length;
+				// The stream is closed before dividing, so the file is not left open.
+				file.Close();
 				// The byte length is divided by the element size in bytes. With size 32 a
 				// 1000-byte file gives 250; a remainder is dropped by long division. A size below
 				// 8 makes size / 8 zero, and the resulting division error is caught below and
 				// answers NIL.
-				long length = file.Length / (System.Math.Abs(size) / 8);
-				// The stream is closed before returning so the file is not left open; if the
-				// division throws, this line is skipped.
-				file.Close();
-				return length;
+				return length / (System.Math.Abs(size) / 8);
 			}
 			catch
 			{
@@ -514,8 +513,8 @@ namespace PrimeLisp
 				throw new LispException(context, "ERROR: slice", 0, 0, "INCORRECT NUMBER OF PARAMETERS:" + context.symbols.print.TextElems(args1));
 			object arg = SysEvaluate(the_list.car, context);
 			Crystal data1 = arg as Crystal;
-			// data1 is not checked for null here, so a non-crystal first argument fails inside the
-			// indexer instead of giving a Lisp error.
+			if (data1 == null)
+				throw new LispException(context, "ERROR: slice", 0, 0, "ILLEGAL FIRST ARGUMENT:" + context.symbols.print.Text(the_list.car) + " VALUE:" + context.symbols.print.Text(arg));
 			the_list = the_list.cdr as LispList;
 			LispList obj2 = EvaluateAllList(the_list, context) as LispList;
 			if (obj2 == null)

@@ -577,7 +577,7 @@ namespace PrimeLisp {
                         p.Add(lvar.name, EvaluateAllList(args, context));
                     }
                     else {
-                        p.Add(lvar.name, null);
+                        throw new LispException(context, "ERROR: incorrect lambda expression", 0, 0, context.symbols.print.Text(lambda_list));
                     }
                     break;
                 }

@@ -60,9 +60,8 @@ public partial class SystemSymbols {
     if (eval_counter == 200) {
       Application.DoEvents();
       eval_counter = 0;
-      // Seconds since midnight. A run that crosses midnight gets a small time_now, so the limit
-      // does not fire after that point.
-      long time_now = (long)(DateTime.Now - DateTime.Today).TotalSeconds;
+      // Seconds since DateTime.MinValue, so a run that crosses midnight is timed on.
+      long time_now = (long)(DateTime.Now - DateTime.MinValue).TotalSeconds;
       if (time_now > time_boundary) {
         throw new LispException("EVENT",0,0, "EXECUTION STOPPED ON TIME LIMIT.");
       }
@@ -215,10 +214,12 @@ public partial class SystemSymbols {
               LispList o1;
               string[] SIGN;
               // The fallback evaluates the remaining arguments, collects their type signatures,
-              // and lets Classes.CallMethod choose an overload. This return path does not restore
-              // context.path.
+              // and lets Classes.CallMethod choose an overload.
               EvaluateAllListWithSignatures(a_value, rest.cdr as LispList, context, out o1, out SIGN);
               var result = Classes.CallMethod(first_symbol.name, o1, SIGN, context) ;
+              if (context.symbols.debug) {
+                context.path = path;
+              }
               return result;
             } else {
               if (context.symbols.debug) {
@@ -260,7 +261,7 @@ public partial class SystemSymbols {
   /// </summary>
   public object Evaluate(object a) {
     recursive_counter = 0;
-    time_boundary = (long)((DateTime.Now - DateTime.Today).TotalSeconds + time_limit);
+    time_boundary = (long)((DateTime.Now - DateTime.MinValue).TotalSeconds + time_limit);
     a = PreprocessExpression(a);
     return SysEvaluate(a, new LispContext(new PairStack(vars, null),
                                           new PairStack(dynamicVars, null),
@@ -379,12 +380,10 @@ public partial class SystemSymbols {
     }
     if (list1.cdr == null) {
       object x = SysEvaluate(list1.car, context);
-      // x is not checked for null here, so nil would fail before reaching the argument error
-      // below.
-      if (x.GetType() == typeof(long)) {
+      if (x?.GetType() == typeof(long)) {
         return -(long)x;
       }
-      if (x.GetType() == typeof(double)) {
+      if (x?.GetType() == typeof(double)) {
         return -(double)x;
       }
       throw new LispException(context, "ERROR:-", 0,0,
@@ -547,8 +546,10 @@ public partial class SystemSymbols {
           curr = curr1;
           together = together.cdr as LispList;
         }
-        // The expansion is printed to the console on every use, before it is evaluated.
-        context.symbols.print.ConsolePrint(result);
+        // In debug mode the expansion is printed to the console before it is evaluated.
+        if (context.symbols.debug) {
+          context.symbols.print.ConsolePrint(result);
+        }
         return SysEvaluate(result, context);
       } else {
         return first;
@@ -565,7 +566,7 @@ public partial class SystemSymbols {
     }
     if (list1.cdr == null) {
       object x = SysEvaluate(list1.car, context);
-      Type t = x.GetType();
+      Type t = x?.GetType();
       if (t == typeof(double)) {
         return (double)x - 1.0;
       } else if (t == typeof(long)) {
@@ -586,7 +587,7 @@ public partial class SystemSymbols {
     }
     if (list1.cdr == null) {
       object x = SysEvaluate(list1.car, context);
-      Type t = x.GetType();
+      Type t = x?.GetType();
       if (t == typeof(double)) {
         return (double)x + 1.0;
       } else if (t == typeof(long)) {

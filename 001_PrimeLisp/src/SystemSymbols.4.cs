@@ -20,6 +20,7 @@ namespace PrimeLisp
             {
                 object obj = SysEvaluate(args.car, context);
                 LispSymbol sym = args[1] as LispSymbol;
+                if (sym == null) throw new LispException(context,"ERROR: set-dynamic",0,0, "INCORRECT ARGUMENTS:" + context.symbols.print.Text(args));
                 bool found = context.dynStack.Assign(sym.name, obj);
                 if (!found) throw new LispException(context,"ERROR: set-dynamic",0,0, "UNBOUND DYNAMIC VARIABLE:" + sym.name);
                 return sym;
@@ -690,7 +691,7 @@ namespace PrimeLisp
                     if (classname == "<list>") return null;
                 }
 
-                System.Type t = a.GetType();
+                System.Type t = a?.GetType();
                 if (t == typeof(LispList))
                 {
                     if (classname == "<list>") return a;
@@ -718,8 +719,8 @@ namespace PrimeLisp
                     else if (classname == "<general-vector>")
                                 return (object[])LispString.ConvertToArray(ls);
                     else if (classname == "<string>") return ls;
-                    else if (classname == "<integer>") return Number.LongValue(double.Parse(ls.sb.ToString()));
-                    else if (classname == "<float>") return double.Parse(ls.sb.ToString());
+                    else if (classname == "<integer>") return long.TryParse(ls.sb.ToString(), out long n) ? n : Number.LongValue(double.Parse(ls.sb.ToString(), System.Globalization.CultureInfo.InvariantCulture));
+                    else if (classname == "<float>") return double.Parse(ls.sb.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                     else if (ls.ToString() == "nil" && classname == "<symbol>") return null;
                     else if (classname == "<symbol>") return new LispSymbol(ls.sb.ToString(), context.symbols);
                     else throw new LispException(context, "ERROR: convert", 0, 0, "INCORRECT ARGUMENTS:" + context.symbols.print.Text(args));
@@ -744,7 +745,7 @@ namespace PrimeLisp
                 else if (t == typeof(double))
                 {
                     double db = (double)a;
-                    if (classname == "<string>") return new LispString(db.ToString());
+                    if (classname == "<string>") return new LispString(db.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     else if (classname == "<float>") return db;
                     else throw new LispException(context, "ERROR: convert", 0, 0, "INCORRECT ARGUMENTS:" + context.symbols.print.Text(args));
                 }

@@ -44,7 +44,7 @@ namespace PrimeLisp {
                     LispList ll = seq as LispList;
                     if (ll != null)
                         return ll.Slice(number, number2);
-                } catch {
+                } catch (Exception e) when (!(e is SafeException || e is LispException)) {
                 }
             }
             // This is also reached when the evaluated sequence is neither a string, a vector nor a

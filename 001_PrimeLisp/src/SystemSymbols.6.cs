@@ -64,10 +64,8 @@ namespace PrimeLisp {
                 }
                 else if (str.IndexOf('.') != -1 || str.IndexOf('e') != -1 || str.IndexOf('E') != -1) {
                     try {
-                        // Double.Parse with no culture argument uses the current culture, so
-                        // whether '.' is accepted as the decimal point depends on the machine's
-                        // settings.
-                        ret = Double.Parse(str);
+                        // '.' is the decimal point whatever the machine's culture.
+                        ret = Double.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
                     } catch {
                         throw new LispException(context, "ERROR: parse-number", 0, 0, "INCORRECT NUMBER REPRESENTATION:"+context.symbols.print.Text(args.car)+
                         " VALUE:"+str);

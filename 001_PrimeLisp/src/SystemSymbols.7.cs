@@ -118,10 +118,9 @@ namespace PrimeLisp
                     var crystal = array0 as Crystal;
                     if (crystal != null)
                     {
-                        // This is a direct unboxing cast, so a boxed long or int fails here with
-                        // InvalidCastException instead of being converted. The multidimensional
-                        // path below uses Number.val for the same store.
-                        crystal[index0] = (double)value;
+                        // Number.val converts an integer too, as in the multidimensional path
+                        // below.
+                        crystal[index0] = Number.val(value);
                         return value;
                     };
                     var doubles = array0 as double[];
@@ -171,14 +170,14 @@ namespace PrimeLisp
                     throw new LispException(context, "ERROR: aref", 0, 0,
                         "INCORRECT ARGUMENTS:" + context.symbols.print.Text(args));
                 // Any array whose runtime type name contains "Int" receives a long rather than the
-                // raw value. That covers long[,] as well as any other integer element type, so
-                // SetValue can still fail when the element type is not long.
+                // raw value, converted to the element type. That covers long[,] as well as any
+                // other integer element type.
                 if (array.GetType().ToString().IndexOf("Int") != -1)
                 {
                     // The value is normalised to long first so the stored value and the returned
                     // value are the same boxed long.
                     var val1 = Number.LongValue(value); 
-                    array.SetValue((Object)val1, list.ToArray());
+                    array.SetValue(Convert.ChangeType(val1, array.GetType().GetElementType()), list.ToArray());
                     return val1;
                 }
                 else array.SetValue(value, list.ToArray());

@@ -880,9 +880,7 @@ namespace PrimeLisp
                     throw new LispException(context, "ERROR: time-limit", 0, 0, "INCORRECT ARGUMENT:" + context.symbols.print.Text(arg_list.car) + " VALUE:" + context.symbols.print.Text(val));
                 }
                 long prev_limit = time_limit;
-                // The limit is stored as int. A long above int.MaxValue does not survive the cast
-                // unchanged.
-                time_limit = (int)limit;
+                time_limit = limit;
                 return prev_limit;
             }
             else

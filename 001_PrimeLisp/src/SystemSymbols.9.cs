@@ -94,6 +94,8 @@ namespace PrimeLisp
             if (args.cdr == null)
             {
                 double arg1 = PrimeLisp_DLL.Number.val(SysEvaluate(args.car, context));
+                if (arg1 < 0)
+                    throw new PrimeLisp_DLL.LispException(context, "ERROR: isqrt", 0, 0, "ILLEGAL ARGUMENT:" + context.symbols.print.Text(args));
                 // The square root is cut toward zero, so isqrt(10) = (long)3.162 = 3.
                 return (long)Math.Sqrt(arg1);
             }
@@ -119,10 +121,16 @@ namespace PrimeLisp
                 {
                     return PrimeLisp_DLL.Number.Convert(Math.Exp(arg2 * Math.Log(arg1 )));
                 }
+                // A zero base gives 1 for a zero exponent and 0 for a positive one.
+                else if (arg1 == 0 && arg2 >= 0)
+                {
+                    return PrimeLisp_DLL.Number.Convert(Math.Pow(0, arg2));
+                }
                 else
                 {
-                    // For a zero or negative base, Even classifies the exponent. A result of 0 is
-                    // rejected, and any other result multiplies |x| ^ y, so Even decides the sign.
+                    // For a negative base, or zero with a negative exponent, Even classifies the
+                    // exponent. A result of 0 is rejected, and any other result multiplies
+                    // |x| ^ y, so Even decides the sign.
                     int even = PrimeLisp_DLL.Number.Even(arg2);
                     if (even == 0)
                     {
@@ -179,6 +187,8 @@ namespace PrimeLisp
             {
                 double arg1 = PrimeLisp_DLL.Number.val(SysEvaluate(args.car, context));
                 double arg2 = PrimeLisp_DLL.Number.val(SysEvaluate(args[1], context));
+                if (arg2 == 0)
+                    throw new PrimeLisp_DLL.LispException(context, "ERROR: div", 0, 0, "DIVISION BY ZERO. ARGUMENT: " + context.symbols.print.Text(args[1]) + " VALUE:0");
                 // Floor division rounds toward negative infinity, not zero: div(-7, 3) =
                 // floor(-2.33) = -3, and div(7, 3) = 2.
                 return (long)Math.Floor( arg1 / arg2 );
@@ -199,6 +209,8 @@ namespace PrimeLisp
             {
                 double arg1 = PrimeLisp_DLL.Number.val(SysEvaluate(args.car, context));
                 double arg2 = PrimeLisp_DLL.Number.val(SysEvaluate(args[1], context));
+                if (arg2 == 0)
+                    throw new PrimeLisp_DLL.LispException(context, "ERROR: mod", 0, 0, "DIVISION BY ZERO. ARGUMENT: " + context.symbols.print.Text(args[1]) + " VALUE:0");
                 // This keeps the result in step with div, so mod takes the sign of the divisor:
                 // mod(-7, 3) = -7 - 3 * (-3) = 2, and mod(7, -3) = 7 - (-3) * (-3) = -2.
                 return PrimeLisp_DLL.Number.Convert( arg1 - arg2 * (long)Math.Floor( arg1 / arg2 ) );
@@ -243,9 +255,9 @@ namespace PrimeLisp
                 {
                     return 0L;
                 }
-                // Uses lcm = a * b / gcd(a, b), e.g. lcm(4, 6) = 24 / 2 = 12. The product is
-                // formed in long before dividing.
-                return (arg1 * arg2) / PrimeLisp_DLL.Number.gcd(arg1, arg2);
+                // Uses lcm = a / gcd(a, b) * b, e.g. lcm(4, 6) = 4 / 2 * 6 = 12. Dividing first
+                // keeps the product within long whenever the lcm is.
+                return arg1 / PrimeLisp_DLL.Number.gcd(arg1, arg2) * arg2;
             }
             throw new PrimeLisp_DLL.LispException(context, "ERROR: lcm", 0, 0, "INCORRECT ARGUMENTS:" + context.symbols.print.Text(args));
         }//lcm

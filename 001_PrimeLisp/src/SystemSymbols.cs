@@ -598,7 +598,7 @@ public string GetClassSignatureByName (string class_name)
 // =================================
 public static double ConvertToDouble (string fname, object arg, object arg_value, LispContext context)
     {
-    Type tp = arg_value.GetType();
+    Type tp = arg_value?.GetType();
     // Only long and double are accepted. Any other value raises a LispException that names the
     // function, the argument and its value.
     if ((tp == typeof(long)) || (tp == typeof(double))) {
@@ -757,7 +757,7 @@ private object PreprocessExpression (object ex)
         }
     catch(Exception exc) {
         Console.WriteLine("{0} {1} {2}",exc.Message,exc.Source,exc.StackTrace ?? "");
-        return null;
+        throw;
         }
     }
 }

@@ -971,12 +971,11 @@ namespace PrimeLisp_DLL
         }
 
         /// <summary>
-        /// Throws on null because it calls GetType before any check; a dotted tail leaves 'rest'
-        /// unchanged and returns null.
+        /// Returns null for null or a dotted tail, leaving 'rest' unchanged.
         /// </summary>
         public static object Pop(ref object rest)
         {
-            if (rest.GetType() != typeof(LispList))
+            if (rest?.GetType() != typeof(LispList))
             {
                 return null;
             }

@@ -42,6 +42,12 @@ namespace PrimeLisp.Tests
         }
 
         [Fact]
+        public void AnIntegerIsStoredIntoAVector()
+        {
+            Assert.Equal("[1 5 3]", lisp.Eval("(let ((v [1 2 3])) (set-aref 5 v 1) v)"));
+        }
+
+        [Fact]
         public void DividesByAMatrix()
         {
             Assert.Equal("[[4 3] [2 1]]", lisp.Eval("(crystal/ [[2 1] [4 3]] [[0 1] [1 0]])"));

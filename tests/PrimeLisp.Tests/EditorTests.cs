@@ -16,10 +16,26 @@ namespace PrimeLisp.Tests
             Lisp lisp = new Lisp();
             lisp.On(() => lisp.Editor.Close());
             Assert.True(lisp.Ended.WaitOne(10000));
+            // The settings file cannot be written where a folder of its name stands.
+            string cfg = @"c:\PrimeLisp\PrimeLisp.cfg";
+            string saved = File.Exists(cfg) ? File.ReadAllText(cfg) : null;
+            File.Delete(cfg);
+            Directory.CreateDirectory(cfg);
+            try
+            {
+                lisp = new Lisp();
+                lisp.On(() => lisp.Editor.Close());
+                Assert.True(lisp.Ended.WaitOne(10000));
+            }
+            finally
+            {
+                Directory.Delete(cfg);
+                if (saved != null) File.WriteAllText(cfg, saved);
+            }
         }
 
         [Fact]
-        public void TypedTextKeepsTheSchemesColourAndTheTitleShowsTheColumn()
+        public void TypedTextKeepsTheSchemesColourTabIndentsAndTheTitleShowsTheColumn()
         {
             using (Lisp lisp = new Lisp())
             {
@@ -32,6 +48,11 @@ namespace PrimeLisp.Tests
                 lisp.On(() => lisp.Editor.ignore_selection = false);
                 lisp.On(() => { text.Text = "a\nbc\nabcdefg"; text.Select(9, 0); });
                 Assert.EndsWith("line: 00003 pos: 005", lisp.On(() => lisp.Editor.Text));
+                lisp.On(() => { text.Text = "ab"; text.Select(1, 0); });
+                Assert.Equal(true, lisp.Call(text, "ProcessCmdKey", new Message(), Keys.Tab));
+                Assert.Equal("a     b", lisp.On(() => text.Text));
+                Assert.Equal(true, lisp.Call(text, "ProcessCmdKey", new Message(), Keys.Shift | Keys.Tab));
+                Assert.Equal("ab", lisp.On(() => text.Text));
                 lisp.Call(lisp.Editor, "standardToolStripMenuItem_Click", null, EventArgs.Empty);
             }
         }
@@ -49,6 +70,7 @@ namespace PrimeLisp.Tests
                 lisp.Post(lisp.Editor, "fileToolStripMenuItem1_Click");
                 lisp.ChooseFile(program);
                 Lisp.Until(() => lisp.On(() => text.Text).Contains("opened-fn"));
+                File.Open(program, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 
                 lisp.On(() => text.Text = "(saved text)");
                 lisp.Post(lisp.Editor, "save_menu_Click");
@@ -70,6 +92,9 @@ namespace PrimeLisp.Tests
                 lisp.Call(find, "start_button_Click", null, EventArgs.Empty);
                 lisp.Call(find, "next_button_Click", null, EventArgs.Empty);
                 Assert.Equal("3 2", lisp.On(() => text.SelectionStart + " " + text.SelectionLength));
+                lisp.On(() => text.Text = "ab");
+                lisp.Post(find, "next_button_Click");
+                Assert.Equal("The text is not found", Lisp.Field<string>(lisp.CloseMessageBox(), "msgbox_text"));
                 lisp.On(() => find.Close());
 
                 lisp.Post(lisp.Editor, "AboutMenu_Click");
@@ -129,7 +154,12 @@ namespace PrimeLisp.Tests
                 lisp.On(() => text.Text = "abcabc abc");
                 lisp.Call(lisp.Editor, "replaceToolStripMenuItem_Click", null, EventArgs.Empty);
                 Form dialog = lisp.On(() => lisp.Editor.OwnedForms.First(f => f is ReplaceDialog));
-                lisp.On(() => { Lisp.Field<TextBox>(dialog, "find_text").Text = "abc"; Lisp.Field<TextBox>(dialog, "replace_text").Text = "x"; });
+                lisp.On(() => { Lisp.Field<TextBox>(dialog, "find_text").Text = "zz"; Lisp.Field<TextBox>(dialog, "replace_text").Text = "x"; });
+                lisp.Post(dialog, "start_button_Click");
+                lisp.CloseMessageBox();
+                lisp.Call(dialog, "replace_button_Click", null, EventArgs.Empty);
+                Assert.Equal("abcabc abc", lisp.On(() => text.Text));
+                lisp.On(() => Lisp.Field<TextBox>(dialog, "find_text").Text = "abc");
                 lisp.Call(dialog, "start_button_Click", null, EventArgs.Empty);
                 lisp.Call(dialog, "replace_button_Click", null, EventArgs.Empty);
                 Assert.Equal("xabc abc|1|3", lisp.On(() => text.Text + "|" + text.SelectionStart + "|" + text.SelectionLength));

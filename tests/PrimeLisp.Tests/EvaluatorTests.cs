@@ -50,7 +50,7 @@ namespace PrimeLisp.Tests
         [Fact]
         public void BackquoteFormWrittenOut()
         {
-            Assert.EndsWith("(a (1 2))", lisp.Eval("(backquote (a (1 2)))"));
+            Assert.Equal("(a (1 2))", lisp.Eval("(backquote (a (1 2)))"));
         }
 
         [Fact]
@@ -76,6 +76,14 @@ namespace PrimeLisp.Tests
         public void ExptOfANegativeBaseIsAnInteger()
         {
             Assert.Equal("(-8 t)", lisp.Eval("(list (expt -2 3) (integerp (expt -2 3)))"));
+        }
+
+        [Fact]
+        public void DivisionByZeroAndAFailingMacroExpansionAreErrors()
+        {
+            Assert.Contains("DIVISION BY ZERO", lisp.Eval("(div 7 0)"));
+            lisp.Eval("(defmacro bad-expansion (x) (car 5))");
+            Assert.Contains("ERROR: car", lisp.Eval("(list 1 (bad-expansion 2) 3)"));
         }
 
         [Fact]

@@ -134,6 +134,8 @@ namespace PrimeLisp.Tests
             File.WriteAllText(Path1("lib.lsp"), "(defun twice (x) (* 2 x))\n(defglobal loaded 21)\n");
             lisp.Eval("(load " + Quoted("lib.lsp") + ")");
             Assert.Equal("42", lisp.Eval("(twice loaded)"));
+            File.WriteAllText(Path1("open.lsp"), "(defglobal loaded 1)\n(defun unclosed () (list 1 2)\n");
+            Assert.EndsWith("nil", lisp.Eval("(load " + Quoted("open.lsp") + ")"));
         }
 
         [Fact]

@@ -73,6 +73,14 @@ namespace PrimeLisp.Tests
         }
 
         [Fact]
+        public void AMethodIsChosenOnlyWhenEveryParameterHasAnArgument()
+        {
+            lisp.Eval("(defmethod arity ((a <integer>)) 'one)");
+            lisp.Eval("(defmethod arity ((a <integer>) (b <integer>)) 'two)");
+            Assert.Equal("(one two)", lisp.Eval("(list (arity 1) (arity 1 2))"));
+        }
+
+        [Fact]
         public void SecondArgumentOfAMethodIsEvaluatedOnce()
         {
             lisp.Eval("(defmethod two ((a <integer>) (b <integer>)) (+ a b))");

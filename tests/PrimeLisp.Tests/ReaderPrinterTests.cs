@@ -42,12 +42,15 @@ namespace PrimeLisp.Tests
             Assert.StartsWith("`(1 2 3 4)", lisp.Eval("(print '(append '(1 2) '(3 4)))"));
             lisp.Eval("(defun f2 () (append '(1 2) '(3 4)))");
             Assert.Equal("(defun f2 nil `(1 2 3 4))", lisp.Eval("(definition f2)"));
+            string name = new string('a', 75);
+            Assert.Equal("`(,@x ,@" + name + ")", lisp.Eval("'(append x " + name + ")").Replace("\n", ""));
         }
 
         [Fact]
         public void FormatDropsATrailingTilde()
         {
             Assert.Equal("trailing  \nnil", lisp.Eval("(format (standard-output) \"trailing ~\")"));
+            Assert.Contains("format error", lisp.Eval("(format (standard-output) \"~1R\" 5)"));
         }
 
         [Fact]

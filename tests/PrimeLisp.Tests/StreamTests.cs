@@ -54,6 +54,13 @@ namespace PrimeLisp.Tests
         }
 
         [Fact]
+        public void FileLengthOfAFileOpenForInput()
+        {
+            System.IO.File.WriteAllText(Path.Combine(dir, "r.txt"), "12345678");
+            Assert.Equal("8", lisp.Eval("(let* ((i (open-input-file " + File("r.txt") + ")) (n (file-length " + File("r.txt") + " 8))) (close i) n)"));
+        }
+
+        [Fact]
         public void OpenIOFileEvaluatesItsWidthOnce()
         {
             Assert.Equal("(1)", lisp.Eval("(let ((n 0)) (close (open-io-file " + File("o.bin") + " (progn (setq n (+ n 1)) 16))) (list n))"));
