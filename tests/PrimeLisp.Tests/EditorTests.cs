@@ -106,6 +106,12 @@ namespace PrimeLisp.Tests
         [Fact]
         public void FontSizeAndSchemeComeBackAfterARestart()
         {
+            // A settings file that cannot be read is written anew at the close.
+            File.WriteAllText(@"c:\PrimeLisp\PrimeLisp.cfg", "font:x\n");
+            using (Lisp lisp = new Lisp())
+            {
+            }
+            Assert.Contains("screen:", File.ReadAllText(@"c:\PrimeLisp\PrimeLisp.cfg"));
             using (Lisp lisp = new Lisp())
             {
                 lisp.On(() => { Lisp.Field<ToolStripMenuItem>(lisp.Editor, "font_12_menu").PerformClick(); Lisp.Field<ToolStripMenuItem>(lisp.Editor, "brightToolStripMenuItem").PerformClick(); });
