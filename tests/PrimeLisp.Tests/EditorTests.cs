@@ -10,6 +10,12 @@ namespace PrimeLisp.Tests
 {
     public class EditorTests
     {
+        /// <summary>
+        /// Where the program keeps its settings (under Mono, a file of that name in the working
+        /// directory).
+        /// </summary>
+        private const string Settings = @"c:\PrimeLisp\PrimeLisp.cfg";
+
         [Fact]
         public void ClosingTheEditorEndsTheProgramsMessageLoop()
         {
@@ -17,10 +23,9 @@ namespace PrimeLisp.Tests
             lisp.On(() => lisp.Editor.Close());
             Assert.True(lisp.Ended.WaitOne(10000));
             // The settings file cannot be written where a folder of its name stands.
-            string cfg = @"c:\PrimeLisp\PrimeLisp.cfg";
-            string saved = File.Exists(cfg) ? File.ReadAllText(cfg) : null;
-            File.Delete(cfg);
-            Directory.CreateDirectory(cfg);
+            string saved = File.Exists(Settings) ? File.ReadAllText(Settings) : null;
+            File.Delete(Settings);
+            Directory.CreateDirectory(Settings);
             try
             {
                 lisp = new Lisp();
@@ -29,8 +34,8 @@ namespace PrimeLisp.Tests
             }
             finally
             {
-                Directory.Delete(cfg);
-                if (saved != null) File.WriteAllText(cfg, saved);
+                Directory.Delete(Settings);
+                if (saved != null) File.WriteAllText(Settings, saved);
             }
         }
 
@@ -107,11 +112,11 @@ namespace PrimeLisp.Tests
         public void FontSizeAndSchemeComeBackAfterARestart()
         {
             // A settings file that cannot be read is written anew at the close.
-            File.WriteAllText(@"c:\PrimeLisp\PrimeLisp.cfg", "font:x\n");
+            File.WriteAllText(Settings, "font:x\n");
             using (Lisp lisp = new Lisp())
             {
             }
-            Assert.Contains("screen:", File.ReadAllText(@"c:\PrimeLisp\PrimeLisp.cfg"));
+            Assert.Contains("screen:", File.ReadAllText(Settings));
             using (Lisp lisp = new Lisp())
             {
                 lisp.On(() => { Lisp.Field<ToolStripMenuItem>(lisp.Editor, "font_12_menu").PerformClick(); Lisp.Field<ToolStripMenuItem>(lisp.Editor, "brightToolStripMenuItem").PerformClick(); });
